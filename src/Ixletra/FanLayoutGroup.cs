@@ -1,0 +1,114 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Photon.Pun;
+
+namespace AlvoVio.Ixletra
+{
+    [ExecuteAlways, RequireComponent(typeof(RectTransform))]
+    public class FanLayoutGroup : MonoBehaviour
+    {
+        [SerializeField] [Range(10, 100)] private float _radius = 10f;
+        [SerializeField] [Range(0f, 10f)] private float _stretchX = 10f;
+        [SerializeField] [Range(0f, 10f)] private float _stretchXOnePlayer = 0.3f;
+        [SerializeField] [Range(0f, 1f)] private float _rotationIntensity = 1f;
+        [SerializeField] [Range(0f, 10f)] private float _heightModifier = 1f;
+        [SerializeField] private bool _disabled = false;
+        [SerializeField] private Vector3 _posOffset = Vector3.zero;
+        [SerializeField] private bool _shouldDivide = false;
+        [SerializeField] private float _dividePosition = 0f;
+
+        private RectTransform _parentTransform;
+
+        private float StretchX
+        {
+            get 
+            {
+                // Outside a room the normal stretch applies; only a room with one player uses the
+                // narrower spacing.
+                if (PhotonNetwork.CurrentRoom == null)
+                    return _stretchX;
+                else if (PhotonNetwork.CurrentRoom.PlayerCount > 1)
+                    return _stretchX;
+
+                return _stretchXOnePlayer;
+            }
+        }
+
+        private void Start() 
+        {
+            _parentTransform = GetComponent<RectTransform>();
+        }
+
+        private void LateUpdate()
+        {
+            // Counted before the loop so each card's tilt can be scaled against the width of the
+            // whole hand.
+            if (_disabled)
+                return;
+
+            var totalWidthChildren = 0f;
+            foreach (RectTransform child in transform)
+                totalWidthChildren += child.GetComponent<RectTransform>().rect.width;
+
+            int index = -1;
+            var count = transform.childCount;
+            var fromPos = (Vector3)_parentTransform.anchoredPosition;
+            foreach (Transform child in transform)
+            {
+                index++;
+
+                var card = child.GetComponent<CardUI>();
+                if (!card)
+                    continue;
+                if (card.LayoutElement != null && card.LayoutElement.ignoreLayout)
+                    continue;
+                if (!card.RectTransform)
+                    continue;
+
+                var width = card.RectTransform.rect.width;
+                // Integer division centres the fan: with 5 cards offsets run -2..2; with 4 cards
+                // they run -2..1, and the 0.5 shift below makes them -1.5..1.5.
+                var offset = -(count / 2) + index;
+                if (count % 2 == 0)
+                    offset += 0.5f;
+
+                var pos = fromPos + new Vector3(width * offset, 0f, 0f);
+
+                pos.x = pos.x * StretchX;
+                pos += _posOffset;
+
+                if (_shouldDivide)
+                {
+                    if (pos.x < _dividePosition)
+                        pos.x = pos.x - width;
+                    else
+                        pos.x = pos.x + width;
+                }
+
+                float angleInRadians2;
+                // Horizontal distance from centre as a fraction of all children's total width; it
+                // sets how far the angle is lerped, so outer cards tilt more. A zero total width
+                // would divide by zero.
+                var halfWidth = Mathf.Abs((fromPos.x + pos.x) / totalWidthChildren);
+                if (pos.x < 0f)
+                    angleInRadians2 = Mathf.Lerp(1.57079637f, 2.0943952f, _rotationIntensity * halfWidth);
+                else
+                    angleInRadians2 = Mathf.Lerp(1.57079637f, 1.04719758f, _rotationIntensity * halfWidth);
+
+                var angle2 = 270f + (angleInRadians2 * 57.29578f);
+                var rotation2 = Quaternion.Euler(0f, 0f, angle2);
+                // Cards drop lower the more they are tilted, scaled by radius and height modifier,
+                // which gives the arc shape.
+                var offsetFromZeroPos = Mathf.Sin(angle2 * (Mathf.PI / 180)) * _radius * _heightModifier;
+                pos.y -= fromPos.y + Mathf.Abs(offsetFromZeroPos);
+
+                card.RectTransform.anchoredPosition = pos;
+                // Rotation moves 10% toward the target each frame, so cards ease into place
+                // instead of snapping.
+                var rot = Quaternion.Lerp(child.rotation, rotation2, 0.1f);
+                child.rotation = rot;
+            }
+        }
+    }
+}

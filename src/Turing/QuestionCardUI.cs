@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace AlvoVio.Turing
+{
+    /// <summary>
+    /// A question card uses the shared card behaviour with no additions.
+    /// </summary>
+    public class QuestionCardUI : TuringCardUI
+    {
+    }
+}
