@@ -69,7 +69,7 @@ namespace AlvoVio.Ixletra
                 var width = card.RectTransform.rect.width;
                 // Integer division centres the fan: with 5 cards offsets run -2..2; with 4 cards
                 // they run -2..1, and the 0.5 shift below makes them -1.5..1.5.
-                var offset = -(count / 2) + index;
+                float offset = -(count / 2) + index;
                 if (count % 2 == 0)
                     offset += 0.5f;
 

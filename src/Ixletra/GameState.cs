@@ -12,6 +12,7 @@ namespace AlvoVio.Ixletra
         ExecuteCardsPhase = 3,
         NextRoundReset = 4,
         Win = 5, 
-        Fail = 6
+        Fail = 6,
+        GenericCutscene = 7
     }
 }

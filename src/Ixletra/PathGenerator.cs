@@ -141,7 +141,7 @@ namespace AlvoVio.Ixletra
                                 }
                                 usingGameContext.Coins = positions;
                                 usingGameContext.InitialGizmoStatus.PositionGizmo = new Position(x, y);
-                                usingGameContext.InitialGizmoStatus.DirectionGizmo = (Direction)dir;
+                                usingGameContext.InitialGizmoStatus.DirectionGizmo = (QuirkyCircuitsAstar.Enums.Direction)dir;
 
                                 int index = IndexFormula(x, y, dir, coins, usingGameContext.Columns, usingGameContext.Rows, _amountOfDirections, amountOfCoinOptions);
                                 _allPaths.Paths[index] = CalculatePath(usingGameContext, maxTime);

@@ -79,7 +79,7 @@ namespace AlvoVio.Ixletra
 			return null;
 		}
 
-		public List<Card> GetPathOfCards(int startPosX, int startPosY, QuirkyCircuitsAstar.Enums.Direction direction, bool[] coins)
+		public List<QuirkyCircuitsAstar.Card> GetPathOfCards(int startPosX, int startPosY, QuirkyCircuitsAstar.Enums.Direction direction, bool[] coins)
 		{
 			if (_allPaths.IsLoaded)
 			{
@@ -94,7 +94,7 @@ namespace AlvoVio.Ixletra
 			return null;
 		}
 
-		public List<Card> GetOptimalPathOfCards(int batteryLife)
+		public List<QuirkyCircuitsAstar.Card> GetOptimalPathOfCards(int batteryLife)
 		{
 			if (_AllOptimalPaths.IsLoaded)
 			{
@@ -106,7 +106,7 @@ namespace AlvoVio.Ixletra
 		/// <summary>
 		/// gets last path
 		/// </summary>
-		public List<Card> GetOptimalPathOfCards()
+		public List<QuirkyCircuitsAstar.Card> GetOptimalPathOfCards()
 		{
 			if (_AllOptimalPaths.IsLoaded)
 			{

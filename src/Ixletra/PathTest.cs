@@ -281,11 +281,11 @@ namespace AlvoVio.Ixletra
             _solver = new QuirkyCircuitsAstar.PathFindersLessMemory.AStarLessMemory(_AIGameContext.GameContext);
             if (HEURISTICV2)
             {
-                _solver.ComputePath(time, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetObsaTecHeuristicV2(); });
+                _solver.ComputePath(time, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetMoonMonsterHeuristicV2(); });
             }
             else
             {
-                _solver.ComputePath(time, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetObsaTecHeuristic(); });
+                _solver.ComputePath(time, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetMoonMonsterHeuristic(); });
             }
 
             Debug.Log("DONE With path calc");
@@ -315,14 +315,14 @@ namespace AlvoVio.Ixletra
             _solver = new QuirkyCircuitsAstar.PathFindersLessMemory.AStarLessMemory(_AIGameContext.GameContext);
             // This first search is always run with the V1 heuristic; the search below then runs
             // again with the heuristic HEURISTICV2 selects.
-            _solver.ComputePath(searchDepth, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetObsaTecHeuristic(); });
+            _solver.ComputePath(searchDepth, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetMoonMonsterHeuristic(); });
             if (HEURISTICV2)
             {
-                _solver.ComputePath(searchDepth, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetObsaTecHeuristicV2(); });
+                _solver.ComputePath(searchDepth, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetMoonMonsterHeuristicV2(); });
             }
             else
             {
-                _solver.ComputePath(searchDepth, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetObsaTecHeuristic(); });
+                _solver.ComputePath(searchDepth, (QuirkyCircuitsAstar.ExtendedGizmoStatus status) => { return status.GetMoonMonsterHeuristic(); });
             }
 
             Debug.Log("DONE With path calc");

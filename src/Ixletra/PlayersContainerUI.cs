@@ -151,7 +151,7 @@ namespace AlvoVio.Ixletra
         /// <param name="sentPlayerContextID">The ID of the sending player.</param>
         /// <param name="receiverPlayerContextID">The ID of the receiver player.</param>
         [PunRPC]
-        private void OnPokeButtonPressedRPC(int sentPlayerContextID, int receiverPlayerContextID)
+        public void OnPokeButtonPressedRPC(int sentPlayerContextID, int receiverPlayerContextID)
         {
             Debug.Log($"RECIEVED POKE {sentPlayerContextID}   {receiverPlayerContextID}");
             // Sent to all clients, but only the client whose local player ID equals the receiver
@@ -182,7 +182,7 @@ namespace AlvoVio.Ixletra
         /// a screen shake.
         /// </summary>
         [PunRPC]
-        private void OnTeamStopButtonPressedRPC(int sentPlayerContextID, int receiverPlayerContextID)
+        public void OnTeamStopButtonPressedRPC(int sentPlayerContextID, int receiverPlayerContextID)
         {
             if (GameManager.Instance.LocalPlayer.ID != receiverPlayerContextID)
             {

@@ -110,7 +110,7 @@ namespace AlvoVio.Ixletra
             _forceStop = false;
             if (!_startedMoving)
             {
-                if (card.Rotation != Rotation.NoTurn)
+                if (card.Rotation != Rotation.None)
                 {
                     Rotate(card.Rotation);
                 }

@@ -28,7 +28,7 @@ namespace AlvoVio.Ixletra
             for (int i = 0; i < cards.Length; i++)
             {
                 CardUI card = Instantiate(_cardPrefab, _optimalCardsParent);
-                card.SetCard(cards[i], i, showID: false, readOnly: true);
+                card.SetCard(cards[i], i);
             }
         }
 
@@ -42,7 +42,7 @@ namespace AlvoVio.Ixletra
             for (int i = 0; i < cards.Length; i++)
             {
                 CardUI card = Instantiate(_cardPrefab, _playedCardsParent);
-                card.SetCard(cards[i], i, showID: false, readOnly: true);
+                card.SetCard(cards[i], i);
             }
         }
 

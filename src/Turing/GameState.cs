@@ -9,6 +9,10 @@ namespace AlvoVio.Turing
         None = -1,
         PreSetup = 0,
         Setup = 1 << 0,
+        /// <summary>
+        /// The players get their cards and roles during Setup; past it the role UI exists.
+        /// </summary>
+        AssignNames = Setup,
         FirstChat = 1 << 1,
         AssignHunches = 1 << 2,
         SecondSetup = 1 << 3,
