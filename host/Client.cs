@@ -193,7 +193,7 @@ quit";
             List<GameObject> matches = all.Where(go => string.Equals(go.name, name, StringComparison.OrdinalIgnoreCase)).ToList();
             if (matches.Count == 0)
             {
-                matches = all.Where(go => IsInteractive(go) && string.Equals(Label(go), name, StringComparison.OrdinalIgnoreCase)).ToList();
+                matches = all.Where(go => IsInteractive(go) && Texts(go).Any(text => string.Equals(text, name, StringComparison.OrdinalIgnoreCase))).ToList();
             }
             return matches.Count >= index ? matches[index - 1] : null;
         }
@@ -218,15 +218,19 @@ quit";
             return go.GetComponent<Selectable>() || go.GetComponent<IPointerClickHandler>() != null || go.GetComponent<IPointerDownHandler>() != null;
         }
 
+        /// <summary>
+        /// The texts an object shows, its own and its children's.
+        /// </summary>
+        private static List<string> Texts(GameObject go)
+        {
+            return go.GetComponentsInChildren<TMP_Text>().Select(text => text.text)
+                .Concat(go.GetComponentsInChildren<Text>().Select(text => text.text))
+                .Where(text => !string.IsNullOrEmpty(text)).ToList();
+        }
+
         private static string Label(GameObject go)
         {
-            TMP_Text tmp = go.GetComponentInChildren<TMP_Text>();
-            if (tmp)
-            {
-                return tmp.text;
-            }
-            Text text = go.GetComponentInChildren<Text>();
-            return text ? text.text : null;
+            return string.Join(" | ", Texts(go));
         }
 
         /// <summary>

@@ -26,7 +26,25 @@ namespace Host
             _game = game;
             Scene("Lobby", Lobby);
             Scene("WaitingRoom", WaitingRoom);
+            RegisterIxletra();
+            RegisterTuring();
+            RegisterLevelDesign();
         }
+
+        /// <summary>
+        /// The Ixletra level select and levels (IxletraScenes.cs).
+        /// </summary>
+        static partial void RegisterIxletra();
+
+        /// <summary>
+        /// GameScene_Turing (TuringScene.cs).
+        /// </summary>
+        static partial void RegisterTuring();
+
+        /// <summary>
+        /// The level-design scenes with PathCalcTest and PathTest (LevelDesignScenes.cs).
+        /// </summary>
+        static partial void RegisterLevelDesign();
 
         private static void Scene(string name, Action build)
         {

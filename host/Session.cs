@@ -46,7 +46,7 @@ namespace Host
                     Execute = (Func<string, string>)Delegate.CreateDelegate(typeof(Func<string, string>), client, "Execute"),
                 });
             }
-            Step(1);
+            Wait(0.5f);
         }
 
         public int ClientCount => _clients.Count;

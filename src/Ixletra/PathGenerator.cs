@@ -181,7 +181,7 @@ namespace AlvoVio.Ixletra
         private static void CreateFile(string file)
         {
             // Written next to the Assets folder, named after the AIGameContext asset.
-            File.WriteAllText(Path.GetFullPath(Path.Combine(Path.GetFullPath(Application.dataPath), "..\\")) + _aiGameContext.name + ".json", file);
+            File.WriteAllText(Path.GetFullPath(Path.Combine(Path.GetFullPath(Application.dataPath), "../")) + _aiGameContext.name + ".json", file);
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace AlvoVio.Ixletra
 
 		private void CreateFile(string file)
 		{
-			File.WriteAllText(Path.GetFullPath(Path.Combine(Path.GetFullPath(Application.dataPath), "..\\")) + _aiGameContext.name + "_Optimal.json", file);
+			File.WriteAllText(Path.GetFullPath(Path.Combine(Path.GetFullPath(Application.dataPath), "../")) + _aiGameContext.name + "_Optimal.json", file);
 		}
 	}
 }
