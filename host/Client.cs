@@ -144,6 +144,7 @@ quit";
                 }
                 throw new ArgumentException($"nothing named '{name}' on screen");
             }
+            string clicked = $"clicked {target.name}";
             Button button = target.GetComponent<Button>();
             if (button)
             {
@@ -152,7 +153,7 @@ quit";
                     return $"{target.name} is not interactable";
                 }
                 button.onClick.Invoke();
-                return $"clicked {target.name}";
+                return clicked;
             }
             Toggle toggle = target.GetComponent<Toggle>();
             if (toggle)
@@ -169,7 +170,7 @@ quit";
             {
                 handler.OnPointerClick(pointer);
             }
-            return $"clicked {target.name}";
+            return clicked;
         }
 
         private GameObject Find(string name)

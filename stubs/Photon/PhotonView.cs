@@ -397,6 +397,23 @@ namespace Photon.Pun
         }
     }
 
+    /// <summary>Keeps a networked object's position and rotation the same on every client: the owner writes them, the others take them.</summary>
+    public class PhotonTransformView : MonoBehaviour, IPunObservable
+    {
+        public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
+        {
+            Vector3 position = transform.position;
+            Quaternion rotation = transform.rotation;
+            stream.Serialize(ref position);
+            stream.Serialize(ref rotation);
+            if (stream.IsReading)
+            {
+                transform.position = position;
+                transform.rotation = rotation;
+            }
+        }
+    }
+
     public static class PunExtensions
     {
         /// <summary>True when the two floats differ by less than floatDiff.</summary>
