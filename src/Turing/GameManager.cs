@@ -1349,7 +1349,8 @@ namespace AlvoVio.Turing
                 _unshuffledQuestionCards[i].IndexInDeck = i;
             }
             // LocalPlayer is null on a master that is only moderating.
-            LocalPlayer.RecievedCards = true;
+            if (LocalPlayer)
+                LocalPlayer.RecievedCards = true;
         }
         
         [PunRPC]

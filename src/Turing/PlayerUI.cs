@@ -85,11 +85,11 @@ namespace AlvoVio.Turing
 
                 // Slot index from 0 to 2 for the suspicion the local player gave this player; a
                 // negative value means none.
-                int hasSuspicionFromMe = GameManager.Instance.LocalPlayer.HasSuspicion(_playerController);
+                int hasSuspicionFromMe = GameManager.Instance.LocalPlayer?.HasSuspicion(_playerController) ?? -1;
 
 
                 // If player has locked in his hunch
-                if (GameManager.Instance.LocalPlayer.HasHunch(_playerController) && GameManager.Instance.GameState == GameState.AssignHunches)
+                if (GameManager.Instance.LocalPlayer?.HasHunch(_playerController) == true && GameManager.Instance.GameState == GameState.AssignHunches)
                 {
                     _borderImage.gameObject.SetActive(true);
                     _suspicion1Image.gameObject.SetActive(false);

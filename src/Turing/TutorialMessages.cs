@@ -126,8 +126,6 @@ namespace AlvoVio.Turing
         private void SendSetupPhase1_2Message()
         {
             TuringCardUI foundCard = _gameManager.GameUI.BackgroundCardsUI.BackgroundCard;
-            if (!foundCard)
-                return;
             // Only a moderator who is not playing gets an introduction panel without a card.
             // Non-master clients get no button, so only the master client can advance this step.
             if (Photon.Pun.PhotonNetwork.IsMasterClient && !GeneralSettings.IsModeratorPlaying)
@@ -135,6 +133,8 @@ namespace AlvoVio.Turing
                 _gameManager.GameUI.SetBackgroundIntroductionPanel(true, null, null);
                 _gameManager.GameUI.SetBackgroundIntroductionPanelButton(true);
             }
+            else if (!foundCard)
+                return;
             else if(Photon.Pun.PhotonNetwork.IsMasterClient)
             {
                 _gameManager.GameUI.SetBackgroundIntroductionPanel(true, foundCard, foundCard?.transform.parent);
@@ -150,12 +150,12 @@ namespace AlvoVio.Turing
         private void SendSetupPhase2_1_Message()
         {
             // Any other role value leaves the role background and role UI unchanged.
-            if (_gameManager.LocalPlayer.Role == PlayerRole.AI)
+            if (_gameManager.LocalPlayer?.Role == PlayerRole.AI)
             {
                 _gameManager.GameUI.BackgroundCardsUI.BackgroundCard.SetRoleBackground(true);
                 _gameManager.GameUI.UpdateRoleUI();
             }
-            else if (_gameManager.LocalPlayer.Role == PlayerRole.Human)
+            else if (_gameManager.LocalPlayer?.Role == PlayerRole.Human)
             {
                 _gameManager.GameUI.BackgroundCardsUI.BackgroundCard.SetRoleBackground(false);
                 _gameManager.GameUI.UpdateRoleUI();

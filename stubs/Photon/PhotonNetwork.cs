@@ -739,7 +739,10 @@ namespace Photon.Pun
             }
             _peer.Service(_clock);
             _sceneLoadRequested = false;
-            while (_peer != null && IsMessageQueueRunning && !_sceneLoadRequested && _peer.TryReceive(out byte[] ev))
+            // Only what had arrived when the frame began: answers to this frame's requests come
+            // next frame, as over a real network.
+            int arrived = _peer.Pending;
+            while (arrived-- > 0 && _peer != null && IsMessageQueueRunning && !_sceneLoadRequested && _peer.TryReceive(out byte[] ev))
             {
                 Dispatch(ev);
             }

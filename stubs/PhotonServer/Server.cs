@@ -664,6 +664,9 @@ namespace PhotonServer
             }
         }
 
+        /// <summary>Events waiting to be received.</summary>
+        public int Pending => _inbox.Count;
+
         public bool TryReceive(out byte[] ev)
         {
             if (_inbox.Count > 0)

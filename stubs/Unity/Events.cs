@@ -107,13 +107,14 @@ namespace UnityEngine.Events
 
         public void RemoveAllListeners() { m_Listeners.Clear(); }
 
-        // Persistent calls first, then runtime listeners, each over a snapshot taken at the call.
+        // Persistent calls first, then runtime listeners, each over a snapshot taken at the call;
+        // a listener on a destroyed object is skipped, as Unity's AllowInvoke does.
         protected void InvokeAll(object[] args, Action<Delegate> runtime)
         {
             foreach (PersistentCall call in m_PersistentCalls.ToArray())
                 call.Invoke(args);
             foreach (Delegate d in m_Listeners.ToArray())
-                runtime(d);
+                if (!(d.Target is UnityEngine.Object o) || o) runtime(d);
         }
     }
 

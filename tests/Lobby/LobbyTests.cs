@@ -54,7 +54,10 @@ namespace Tests.Lobby
         {
             var session = new Session("ixletra", new[] { "Ann", "Bob" });
             session.RunAll("type RoomNameField Kamer1\nclick Create room\nwait 1\n@2 click Kamer1\nwait 1\n@2 click LeaveButton\nwait 1");
-            Assert.Contains("scene Lobby", session.Show(2));
+            string lobby = session.Show(2);
+            Assert.Contains("scene Lobby", lobby);
+            Assert.Contains("[button] CreateRoomButton \"Create room\"", lobby);
+            Assert.Contains("RoomListing(Clone) \"Kamer1 | 1 / 4\"", lobby);
             string room = session.Show(1);
             Assert.Contains("Name: \"Ann\"", room);
             Assert.DoesNotContain("Bob", room);
