@@ -12,7 +12,7 @@ namespace Host
 {
     /// <summary>
     /// Stands in for a card's art: names the card object after the card it shows ("Card F2",
-    /// "Played ?" face down; codes as IxletraLevel says).
+    /// "Played ?" face down, "Suggested R" for the AI's hint; codes as IxletraLevel says).
     /// </summary>
     public class CardFace : MonoBehaviour
     {
@@ -23,7 +23,7 @@ namespace Host
             CardUI card = GetComponent<CardUI>();
             if (card.Card && GetComponent<Image>().enabled)
             {
-                name = Prefix + " " + (card.ShowBack ? "?" : IxletraLevels.Code(card.Card));
+                name = (transform.parent && transform.parent.name == "SuggestedCardSocket" ? "Suggested" : Prefix) + " " + (card.ShowBack ? "?" : IxletraLevels.Code(card.Card));
             }
         }
     }

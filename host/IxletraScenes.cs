@@ -40,6 +40,8 @@ namespace Host
         public AStar.Enums.Direction Facing = AStar.Enums.Direction.North;
         public Vector2Int[] Coins = { }, Obstacles = { }, Fog = { };
         public string Deck;
+        /// <summary>The AIGameContext's name, which its paths files take (Data/NAME.json, Data/NAME_Optimal.json); null: the level's name.</summary>
+        public string Paths;
         public bool LastInChapter, ReturnSameCards;
         public int Battery = 11, MinCards = 5;
         public float Timer = 30;
@@ -146,9 +148,10 @@ namespace Host
             return p;
         }
 
-        private static AIGameContext Context(IxletraLevel level)
+        internal static AIGameContext Context(IxletraLevel level)
         {
             var context = ScriptableObject.CreateInstance<AIGameContext>();
+            context.name = level.Paths ?? level.Name;
             Set(context, "_columns", level.Columns);
             Set(context, "_rows", level.Rows);
             Set(context, "_coinGridPositions", level.Coins);

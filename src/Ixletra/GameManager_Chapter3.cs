@@ -55,7 +55,7 @@ namespace AlvoVio.Ixletra
 
             EventManager.Instance.OnCardRemovedEvent.AddListener(OnCardRemoved);
 
-            _robotStartPos = new Vector3Int(GameContext.StartPositionGrid.x, 0, GameContext.StartPositionGrid.y);
+            _robotStartPos = new Vector3Int(GameContext.StartPositionWorld.x, 0, GameContext.StartPositionWorld.y);
             _robotLookDirection = GameContext.StartDirection;
 
             StartCoroutine(LoadOptimalPath());
@@ -298,7 +298,7 @@ namespace AlvoVio.Ixletra
                 _pv.RPC("ResetCoins", RpcTarget.All);
 
                 // Reset the bot position
-                _robotToControl.photonView.RPC("Teleport", RpcTarget.All, _robotStartPos.x, _robotStartPos.y, _robotStartPos.z, _robotLookDirection.x, _robotLookDirection.y, _robotLookDirection.z);
+                _robotToControl.photonView.RPC("Teleport", RpcTarget.All, (float)_robotStartPos.x, (float)_robotStartPos.y, (float)_robotStartPos.z, _robotLookDirection.x, _robotLookDirection.y, _robotLookDirection.z);
 
                 foreach (Card card in _playedCards)
                 {

@@ -1,8 +1,5 @@
 using System;
-using System.Collections;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using Host;
 using Xunit;
@@ -118,41 +115,21 @@ namespace Tests.Ixletra
         }
 
         [Fact]
-        public void TwoPlayersGetTheDeckSplitAndTheirOwnCardsBack()
+        public void TwoPlayersGetTheDeckSplitAndTheirOwnCardsBackInTheLevelThatResetsEachRound()
         {
             var session = new Session("ixletra", new[] { "Ann", "Bob" });
             Play(session, "type RoomNameField R\nclick Create room\nwait 1\n@2 click R\nwait 1\n@1 click ReadyButton\n@2 click ReadyButton\nwait 7");
             Assert.Contains("WaitForHostPanel\n    Header: \"Waiting for the host to choose a level\"", session.Show(2));
-            Play(session, "@1 click Level1_1\nwait 1\n@1 click CloseButton\n@2 click CloseButton\nwait 1");
+            Play(session, "@1 click Level4_1\nwait 1\n@1 click CloseButton\n@2 click CloseButton\nwait 1");
             string[] ann = Hand(session.Show(1)), bob = Hand(session.Show(2));
             Assert.Equal(6, ann.Length);
             Assert.Equal(5, bob.Length);
-            InClient(session, 1, nameof(Inside.ReturnSameCards));
-            Play(session, "@1 click Card F3\n@1 click Card R\n@1 click Card U\nwait 1\n@2 click Card L\n@2 click Card F2\n@1 click LockInButton\n@2 click LockInButton\nwait 20");
-            Assert.Contains("battery 10/11", session.Show(1));
+            Play(session, "@1 click Card F3\n@1 click Card R\n@1 click Card U\nwait 1\n@2 click Card L\n@2 click Card F2\n@1 click LockInButton\n@2 click LockInButton\nwait 11");
+            Assert.Contains("robot: cell (0,3) facing South | coins 1/2 | battery 10/11", session.Show(1));
+            Play(session, "wait 2");
+            Assert.Contains("robot: cell (0,4) facing North | coins 0/2 | battery 10/11", session.Show(1));
             Assert.Equal(ann.OrderBy(c => c), Hand(session.Show(1)).OrderBy(c => c));
             Assert.Equal(bob.OrderBy(c => c), Hand(session.Show(2)).OrderBy(c => c));
-        }
-
-        /// <summary>
-        /// Runs a method of Inside in a client's own load context (its own GameManager).
-        /// </summary>
-        private static void InClient(Session session, int client, string method)
-        {
-            object handle = ((IList)typeof(Session).GetField("_clients", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(session))[client - 1];
-            object target = ((Delegate)handle.GetType().GetField("Step").GetValue(handle)).Target;
-            AssemblyLoadContext context = AssemblyLoadContext.GetLoadContext(target.GetType().Assembly);
-            string name = typeof(Inside).Assembly.GetName().Name;
-            Assembly tests = context.Assemblies.FirstOrDefault(a => a.GetName().Name == name) ?? context.LoadFromAssemblyPath(typeof(Inside).Assembly.Location);
-            tests.GetType(typeof(Inside).FullName).GetMethod(method).Invoke(null, null);
-        }
-    }
-
-    public static class Inside
-    {
-        public static void ReturnSameCards()
-        {
-            AlvoVio.Ixletra.GameManager.Instance.ReturnSameCards = true;
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Tests.Paths
     /// <summary>
     /// The level tools' code run directly on the engine stand-in of the test process.
     /// </summary>
+    [Collection("Engine of the test process")]
     public class PathFileTests
     {
         static Card GameCard(int move, Direction direction, AlvoVio.Ixletra.Rotation rotation)
