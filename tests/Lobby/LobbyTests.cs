@@ -47,6 +47,9 @@ namespace Tests.Lobby
             Assert.Contains("[button] ForceStartButton \"Force start\"", room);
             Assert.DoesNotContain("ReadyButton", room);
             Assert.Contains("PlayerCount: \"0 / 8\"", room);
+
+            session.RunAll("click ForceStartButton\nwait 1");
+            Assert.Contains("scene GameScene_Turing", session.Show(1));
         }
 
         [Fact]
