@@ -49,8 +49,6 @@ namespace Host
             Wait(0.5f);
         }
 
-        public int ClientCount => _clients.Count;
-
         public void Step(int frames)
         {
             for (int i = 0; i < frames; i++)

@@ -22,7 +22,7 @@ namespace AlvoVio.Ixletra
        /// </summary>
        [SerializeField] private double _length = 0.1;
         /// <summary>
-        /// Chooses between the ObsaTec heuristics (true) and the complex heuristic (false) for
+        /// Chooses between the MoonMonster heuristics (true) and the complex heuristic (false) for
         /// both mouse buttons.
         /// </summary>
         [SerializeField] private bool HEURISTICGOOD = true;
@@ -293,7 +293,7 @@ namespace AlvoVio.Ixletra
         }
 
         /// <summary>
-        /// Depth-limited solve with the ObsaTec heuristics.
+        /// Depth-limited solve with the MoonMonster heuristics.
         /// </summary>
         public void Solve(int searchDepth)
         {
