@@ -42,8 +42,12 @@ quit";
 
         private readonly List<string> _log = new List<string>();
 
-        public Client(object server, string game, string nickName, string dataPath)
+        public Client(object server, string game, string nickName, string dataPath, int? seed)
         {
+            if (seed.HasValue)
+            {
+                UnityEngine.Random.InitState(seed.Value);
+            }
             Engine.DataPath = dataPath;
             Engine.Log = message =>
             {

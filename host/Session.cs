@@ -29,7 +29,8 @@ namespace Host
 
         /// <param name="game">"ixletra" or "turing"</param>
         /// <param name="dataPath">the folder Application.dataPath gives; null for one of its own</param>
-        public Session(string game, IList<string> nickNames, string dataPath = null)
+        /// <param name="seed">what every client seeds its Random with; null for the clock</param>
+        public Session(string game, IList<string> nickNames, string dataPath = null, int? seed = null)
         {
             dataPath ??= Path.Combine(Path.GetTempPath(), "QuirkyHost-" + Guid.NewGuid().ToString("N"), "Assets");
             Directory.CreateDirectory(dataPath);
@@ -39,7 +40,7 @@ namespace Host
             {
                 var context = new ClientLoadContext(folder);
                 Assembly host = context.LoadFromAssemblyPath(typeof(Session).Assembly.Location);
-                object client = Activator.CreateInstance(host.GetType("Host.Client"), _server, game, nickName, dataPath);
+                object client = Activator.CreateInstance(host.GetType("Host.Client"), _server, game, nickName, dataPath, seed);
                 _clients.Add(new ClientHandle
                 {
                     Step = (Action)Delegate.CreateDelegate(typeof(Action), client, "Step"),

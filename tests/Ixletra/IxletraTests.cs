@@ -117,7 +117,7 @@ namespace Tests.Ixletra
         [Fact]
         public void TwoPlayersGetTheDeckSplitAndTheirOwnCardsBackInTheLevelThatResetsEachRound()
         {
-            var session = new Session("ixletra", new[] { "Ann", "Bob" });
+            var session = new Session("ixletra", new[] { "Ann", "Bob" }, seed: 1234);
             Play(session, "type RoomNameField R\nclick Create room\nwait 1\n@2 click R\nwait 1\n@1 click ReadyButton\n@2 click ReadyButton\nwait 7");
             Assert.Contains("WaitForHostPanel\n    Header: \"Waiting for the host to choose a level\"", session.Show(2));
             Play(session, "@1 click Level4_1\nwait 1\n@1 click CloseButton\n@2 click CloseButton\nwait 1");

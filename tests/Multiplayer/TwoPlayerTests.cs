@@ -28,7 +28,7 @@ namespace Tests.Multiplayer
         [Fact]
         public void BothPlayCardsTheMasterRunsTheRobotAndPokesArrive()
         {
-            var session = new Session("ixletra", new[] { "Ann", "Bob" });
+            var session = new Session("ixletra", new[] { "Ann", "Bob" }, seed: 1234);
             session.RunAll(ToLevel + "\n@1 click Card F3\nwait 1\n@2 click Card F2\nwait 1\n@1 click Card R\nwait 1\n@2 click Card F1\nwait 1\n@1 click Card F3\n"
                 + "@1 click LockInButton\n@2 click LockInButton\nwait 20");
             Assert.Contains("robot: cell (4,2) facing East | coins 1/2 | battery 10/11", session.Show(1));
@@ -43,7 +43,7 @@ namespace Tests.Multiplayer
         [Fact]
         public void ADroppedPlayerRejoinsWithItsHandThePlayedRowAndTheRobot()
         {
-            var session = new Session("ixletra", new[] { "Ann", "Bob" });
+            var session = new Session("ixletra", new[] { "Ann", "Bob" }, seed: 1234);
             session.RunAll(ToLevel + "\n@1 click Card F3\nwait 1\n@2 click Card F2\nwait 1\n@1 click Card R\nwait 1\n@2 click Card F1\nwait 1\n@1 click Card F3\n"
                 + "@1 click LockInButton\n@2 click LockInButton\nwait 20\n@2 click Card F3\nwait 1");
             string bobBefore = session.Show(2);

@@ -18,7 +18,7 @@ namespace Tests.Turing
 
         public TuringGame(int clients, bool moderatorPlays)
         {
-            Session = new Session("turing", Enumerable.Range(1, clients).Select(i => "P" + i).ToList());
+            Session = new Session("turing", Enumerable.Range(1, clients).Select(i => "P" + i).ToList(), seed: 1234);
             Clients = Enumerable.Range(1, clients).ToArray();
             Players = moderatorPlays ? Clients : Clients.Skip(1).ToArray();
         }
