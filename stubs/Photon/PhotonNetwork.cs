@@ -74,22 +74,15 @@ namespace Photon.Pun
             _linkCut = false;
         }
 
-        /// <summary>STAND-IN ONLY (not in PUN). True while StandInDrop has cut the link.</summary>
-        public static bool StandInLinkCut => _linkCut;
-
         // ------------------------------------------------------------------ state
 
         public static bool AutomaticallySyncScene { get; set; }
         public static int SerializationRate { get; set; } = 10;
-        public static int SendRate { get; set; } = 20;
         public static bool IsMessageQueueRunning { get; set; } = true;
         public static IPunPrefabPool PrefabPool { get; set; } = new DefaultPool();
         public static Player LocalPlayer { get; } = new Player(-1, true);
         public static Room CurrentRoom => _room;
-        public static ClientState NetworkClientState => _state;
         public static bool IsConnected => _connected;
-        public static bool IsConnectedAndReady => _connected
-            && (_state == ClientState.ConnectedToMasterServer || _state == ClientState.JoinedLobby || _state == ClientState.Joined);
         public static bool InLobby => _inLobby;
         public static bool InRoom => _state == ClientState.Joined && _room != null;
         public static bool IsMasterClient => InRoom && _room.MasterClientId == LocalPlayer.ActorNumber;
@@ -105,25 +98,18 @@ namespace Photon.Pun
         }
 
         /// <summary>The players of the room, inactive ones included, by actor number.</summary>
-        public static Player[] PlayerList => SortedPlayers(false);
-
-        public static Player[] PlayerListOthers => SortedPlayers(true);
-
-        private static Player[] SortedPlayers(bool othersOnly)
+        public static Player[] PlayerList
         {
-            var list = new List<Player>();
-            if (_room != null)
+            get
             {
-                foreach (Player p in _room.Players.Values)
+                var list = new List<Player>();
+                if (_room != null)
                 {
-                    if (!othersOnly || !p.IsLocal)
-                    {
-                        list.Add(p);
-                    }
+                    list.AddRange(_room.Players.Values);
                 }
+                list.Sort((a, b) => a.ActorNumber.CompareTo(b.ActorNumber));
+                return list.ToArray();
             }
-            list.Sort((a, b) => a.ActorNumber.CompareTo(b.ActorNumber));
-            return list.ToArray();
         }
 
         // ------------------------------------------------------------------ connection and matchmaking
@@ -153,18 +139,6 @@ namespace Photon.Pun
             return Connect();
         }
 
-        public static void Disconnect()
-        {
-            if (_peer == null && !_connected)
-            {
-                return;
-            }
-            _peer?.Close();
-            _peer = null;
-            Lose();
-            Schedule(0, () => Callbacks<IConnectionCallbacks>(c => c.OnDisconnected(DisconnectCause.DisconnectByClientLogic)));
-        }
-
         public static bool JoinLobby(TypedLobby typedLobby = null)
         {
             if (!_connected || _state != ClientState.ConnectedToMasterServer)
@@ -173,16 +147,6 @@ namespace Photon.Pun
                 return false;
             }
             Op(OpCode.JoinLobby, null);
-            return true;
-        }
-
-        public static bool LeaveLobby()
-        {
-            if (!_inLobby)
-            {
-                return false;
-            }
-            Op(OpCode.LeaveLobby, null);
             return true;
         }
 
@@ -954,11 +918,6 @@ namespace Photon.Pun
                     _inLobby = true;
                     _state = ClientState.JoinedLobby;
                     Callbacks<ILobbyCallbacks>(c => c.OnJoinedLobby());
-                    break;
-                case EventCode.LeftLobby:
-                    _inLobby = false;
-                    _state = ClientState.ConnectedToMasterServer;
-                    Callbacks<ILobbyCallbacks>(c => c.OnLeftLobby());
                     break;
                 case EventCode.RoomList:
                 {

@@ -81,7 +81,6 @@ namespace Photon.Pun
         }
 
         public double SentServerTime => (uint)_timeInt / 1000.0;
-        public int SentServerTimestamp => _timeInt;
 
         public override string ToString()
         {
@@ -136,28 +135,16 @@ namespace Photon.Pun
             return _next < _read.Length ? _read[_next++] : null;
         }
 
-        public object PeekNext()
-        {
-            return IsWriting || _next >= _read.Length ? null : _read[_next];
-        }
-
         public object[] ToArray()
         {
             return IsWriting ? _written.ToArray() : (object[])_read.Clone();
         }
 
         public void Serialize(ref bool value) => Pass(ref value);
-        public void Serialize(ref byte value) => Pass(ref value);
-        public void Serialize(ref short value) => Pass(ref value);
         public void Serialize(ref int value) => Pass(ref value);
-        public void Serialize(ref long value) => Pass(ref value);
         public void Serialize(ref float value) => Pass(ref value);
-        public void Serialize(ref double value) => Pass(ref value);
-        public void Serialize(ref string value) => Pass(ref value);
-        public void Serialize(ref Vector2 value) => Pass(ref value);
         public void Serialize(ref Vector3 value) => Pass(ref value);
         public void Serialize(ref Quaternion value) => Pass(ref value);
-        public void Serialize(ref Player value) => Pass(ref value);
 
         private void Pass<T>(ref T value)
         {
@@ -200,8 +187,6 @@ namespace Photon.Pun
 
         public object[] InstantiationData { get; internal set; }
         public bool IsRoomView => creatorActorNr == 0;
-        public bool IsSceneView => instantiationRoot == null;
-        public int CreatorActorNr => creatorActorNr;
         public int OwnerActorNr => ownerActorNr;
         public Player Owner => ownerActorNr == 0 ? null : PhotonNetwork.PlayerByActor(ownerActorNr);
         public bool AmOwner => ownerActorNr != 0 && ownerActorNr == PhotonNetwork.LocalPlayer.ActorNumber;
@@ -209,8 +194,6 @@ namespace Photon.Pun
 
         /// <summary>The owner while it is active in the room, otherwise the master client.</summary>
         public Player Controller => IsOwnerActive ? Owner : PhotonNetwork.MasterClient;
-
-        public int ControllerActorNr => Controller?.ActorNumber ?? 0;
 
         public bool IsMine
         {

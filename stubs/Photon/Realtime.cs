@@ -113,7 +113,6 @@ namespace Photon.Realtime
         public string UserId { get; internal set; }
         public bool IsInactive { get; internal set; }
         public Hashtable CustomProperties { get; internal set; } = new Hashtable();
-        public object TagObject;
 
         public string NickName
         {

@@ -22,20 +22,6 @@ namespace PhotonServer
         /// <summary>Simulated seconds: the latest time a client reported through Peer.Service.</summary>
         public double Now { get; private set; }
 
-        /// <summary>The names of the rooms that exist now, in creation order.</summary>
-        public List<string> RoomNames
-        {
-            get
-            {
-                var names = new List<string>();
-                foreach (ServerRoom room in _rooms)
-                {
-                    names.Add(room.Name);
-                }
-                return names;
-            }
-        }
-
         /// <summary>
         /// Opens a connection. A client that had a user id before passes it to be known again
         /// (needed to rejoin its slot); null gets a new one. The first event in the inbox is
@@ -101,13 +87,6 @@ namespace PhotonServer
                                 WriteListing(w, room, false);
                             }
                         }));
-                    }
-                    break;
-                case OpCode.LeaveLobby:
-                    if (peer.InLobby)
-                    {
-                        peer.InLobby = false;
-                        peer.Enqueue(Event(EventCode.LeftLobby, null));
                     }
                     break;
                 case OpCode.CreateRoom:

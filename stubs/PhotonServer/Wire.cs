@@ -8,7 +8,6 @@ namespace PhotonServer
     public enum OpCode : byte
     {
         JoinLobby = 1,
-        LeaveLobby,
         CreateRoom,
         JoinRoom,
         RejoinRoom,
@@ -27,7 +26,6 @@ namespace PhotonServer
     {
         Connected = 1,
         JoinedLobby,
-        LeftLobby,
         RoomList,
         CreateRoomFailed,
         JoinRoomFailed,

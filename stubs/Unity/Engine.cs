@@ -577,7 +577,6 @@ namespace UnityEngine.StandIn
             return -1;
         }
 
-        internal static int SceneCount { get { return s_Scenes.Count; } }
         internal static int ActiveSceneIndex { get { return s_ActiveScene; } }
         internal static string SceneName(int index) { return index >= 0 && index < s_Scenes.Count ? s_Scenes[index].Key : ""; }
 
@@ -647,15 +646,6 @@ namespace UnityEngine.StandIn
                 if (!go.m_Destroyed && go.m_Scene != SceneKind.Asset && go.transform.m_Parent == null)
                     roots.Add(go);
             return roots;
-        }
-
-        internal static GameObject[] SceneRoots()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in s_GameObjects)
-                if (!go.m_Destroyed && go.m_Scene == SceneKind.Loaded && go.transform.m_Parent == null)
-                    roots.Add(go);
-            return roots.ToArray();
         }
 
         // ---------------------------------------------------------------- layers

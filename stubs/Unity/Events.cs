@@ -105,8 +105,6 @@ namespace UnityEngine.Events
             if (i >= 0) m_Listeners.RemoveAt(i);
         }
 
-        public void RemoveAllListeners() { m_Listeners.Clear(); }
-
         // Persistent calls first, then runtime listeners, each over a snapshot taken at the call;
         // a listener on a destroyed object is skipped, as Unity's AllowInvoke does.
         protected void InvokeAll(object[] args, Action<Delegate> runtime)

@@ -133,11 +133,6 @@ namespace UnityEngine
         }
 
         public Vector3 GetPosition(int index) { return m_Positions[index]; }
-
-        public void SetPositions(Vector3[] positions)
-        {
-            m_Positions = (Vector3[])positions.Clone();
-        }
     }
 
     [Serializable]
@@ -162,14 +157,6 @@ namespace UnityEngine
     {
         [SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            m_ColorKeys = (GradientColorKey[])colorKeys.Clone();
-            m_AlphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
-            Array.Sort(m_ColorKeys, (a, b) => a.time.CompareTo(b.time));
-            Array.Sort(m_AlphaKeys, (a, b) => a.time.CompareTo(b.time));
-        }
 
         public Color Evaluate(float time)
         {

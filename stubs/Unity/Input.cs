@@ -37,12 +37,9 @@ namespace UnityEngine
     public static class Input
     {
         public static bool GetKeyDown(KeyCode key) { return Engine.s_KeysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return Engine.s_KeysHeld.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return Engine.s_KeysUp.Contains(key); }
 
         public static bool GetMouseButtonDown(int button) { return Engine.s_MouseDown.Contains(button); }
         public static bool GetMouseButton(int button) { return Engine.s_MouseHeld.Contains(button); }
-        public static bool GetMouseButtonUp(int button) { return Engine.s_MouseUp.Contains(button); }
 
         public static Vector3 mousePosition { get { return Engine.s_MousePosition; } }
 
@@ -77,11 +74,8 @@ namespace UnityEngine.StandIn
     public static partial class Engine
     {
         internal static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> s_KeysHeld = new HashSet<KeyCode>();
-        internal static readonly HashSet<KeyCode> s_KeysUp = new HashSet<KeyCode>();
         internal static readonly HashSet<int> s_MouseDown = new HashSet<int>();
         internal static readonly HashSet<int> s_MouseHeld = new HashSet<int>();
-        internal static readonly HashSet<int> s_MouseUp = new HashSet<int>();
         internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         internal static readonly HashSet<string> s_GuiClicks = new HashSet<string>();
         internal static readonly List<string> s_GuiButtonsDrawing = new List<string>();
@@ -97,7 +91,7 @@ namespace UnityEngine.StandIn
         // Labels GUI.Button drew in the last OnGUI pass.
         public static List<string> GuiButtonsDrawn = new List<string>();
 
-        // Each takes effect for the next frame only: down and held that frame, up the frame after.
+        // Each takes effect for the next frame only: down (and a mouse button held) that frame.
         public static void PressKey(KeyCode key) { s_QueuedKeys.Add(key); }
 
         public static void PressMouseButton(int button, Vector2 position)
@@ -111,16 +105,10 @@ namespace UnityEngine.StandIn
 
         static void BeginInputFrame()
         {
-            s_KeysUp.Clear();
-            s_KeysUp.UnionWith(s_KeysHeld);
-            s_KeysHeld.Clear();
             s_KeysDown.Clear();
             s_KeysDown.UnionWith(s_QueuedKeys);
-            s_KeysHeld.UnionWith(s_QueuedKeys);
             s_QueuedKeys.Clear();
 
-            s_MouseUp.Clear();
-            s_MouseUp.UnionWith(s_MouseHeld);
             s_MouseHeld.Clear();
             s_MouseDown.Clear();
             s_MouseDown.UnionWith(s_QueuedMouse);
@@ -138,7 +126,7 @@ namespace UnityEngine.StandIn
             s_QueuedGuiClicks.Clear();
         }
 
-        // One-frame input is cleared; what was held becomes "up" at the next frame's start.
+        // One-frame input is cleared; a held mouse button is let go at the next frame's start.
         static void EndInputFrame()
         {
             s_KeysDown.Clear();

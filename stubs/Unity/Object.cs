@@ -54,8 +54,6 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return m_InstanceID; }
-
         public override string ToString()
         {
             if (!IsAlive(this)) return "null";

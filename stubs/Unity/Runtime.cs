@@ -22,7 +22,6 @@ namespace UnityEngine
         public static float time { get { return Engine.s_Time; } }
         public static float deltaTime { get { return Engine.FrameTime; } }
         public static float fixedDeltaTime { get { return Engine.FrameTime; } }
-        public static int frameCount { get { return Engine.FrameCount; } }
     }
 
     public static class Debug
@@ -33,7 +32,6 @@ namespace UnityEngine
         public static void LogException(Exception exception) { Write("Exception: ", exception); }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
 
         static void Write(string prefix, object message)
         {

@@ -18,10 +18,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return Engine.SceneName(m_Index); } }
         public int buildIndex { get { return m_Index; } }
-        public GameObject[] GetRootGameObjects()
-        {
-            return m_Index >= 0 && m_Index == Engine.ActiveSceneIndex ? Engine.SceneRoots() : new GameObject[0];
-        }
     }
 
     public static class SceneManager

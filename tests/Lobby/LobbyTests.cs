@@ -31,6 +31,10 @@ namespace Tests.Lobby
             Assert.Contains("Name: \"Bob\"\n      Ready: \"ready\"", ready);
             Assert.Contains("Timer: \"Start in: 00:04\"", ready);
             Assert.Contains("[button] ReadyButton \"Niet gereed\"", session.Show(2));
+
+            session.RunAll("wait 5.5");
+            Assert.Contains("scene LevelSelect", session.Show(1));
+            Assert.Contains("scene LevelSelect", session.Show(2));
         }
 
         [Fact]

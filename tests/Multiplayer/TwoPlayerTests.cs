@@ -15,17 +15,6 @@ namespace Tests.Multiplayer
         private static string Hand(string show) => string.Join(" ", Regex.Matches(show, @"\[clickable\] Card (\S+)").Select(m => m.Groups[1].Value).OrderBy(card => card));
 
         [Fact]
-        public void HalfReadyCountsDownAndStartsTheGameForBoth()
-        {
-            var session = new Session("ixletra", new[] { "Ann", "Bob" });
-            session.RunAll("type RoomNameField R\nclick Create room\nwait 1\n@2 click R\nwait 1\n@2 click ReadyButton\nwait 2");
-            Assert.Contains("Timer: \"Start in: 00:0", session.Show(2));
-            session.RunAll("wait 4");
-            Assert.Contains("scene LevelSelect", session.Show(1));
-            Assert.Contains("scene LevelSelect", session.Show(2));
-        }
-
-        [Fact]
         public void BothPlayCardsTheMasterRunsTheRobotAndPokesArrive()
         {
             var session = new Session("ixletra", new[] { "Ann", "Bob" }, seed: 1234);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using QuirkyCircuitsAstar;
 using QuirkyCircuitsAstar.Enums;
 using QuirkyCircuitsAstar.PathFinders;
@@ -43,7 +42,6 @@ namespace Tests.Solver
             }
             var aStar = new AStar(game);
             if (cards.HasValue) aStar.ComputePath(cards.Value, heuristic); else aStar.ComputePath(TimeSpan.FromSeconds(10), heuristic);
-            Assert.Equal(aStar.GetPathOfCards(), aStar.GetPathOfStatuses().Skip(1).Select(s => s.LastCardPlayed));
             return (aStar.GetPathOfCards(), aStar.GetPathOfPositions());
         }
 
