@@ -219,8 +219,9 @@ namespace Host
             float time = gm.GameTime;
             var text = new StringBuilder($"robot: cell ({at.x},{at.y}) facing {(square ? robot.Direction.ToString() : "turning")} | coins {gm.CollectedCoins}/{gm.MaxCoins} | battery {gm.BatteryLevel}/{gm.MaxBatteryLevel}"
                 + $" | timer {(int)time / 60}:{(int)time % 60:00}{(gm.GamePaused ? " (paused)" : "")} | state {gm.GameState} | played {gm.PlayedCardsCount}/{gm.MinimumCardsToPlay}");
-            Transform focus = (Transform)Get(p.Camera, "_focusPoint");
-            text.Append($"\ncamera: focus ({focus.position.x:0.0},{focus.position.z:0.0}) distance {Vector3.Distance(focus.position, p.Camera.transform.position):0.0} | night {p.Night.weight:0.00} | sun {p.Sun.intensity:0.00}"
+            Transform focus = (Transform)Get(p.Camera, "_focusPoint"), view = p.Camera.transform;
+            Vector3 sight = view.position - view.forward * (view.position.y / view.forward.y);
+            text.Append($"\ncamera: focus ({focus.position.x:0.0},{focus.position.z:0.0}) distance {Vector3.Distance(focus.position, view.position):0.0} looks at ({sight.x:0.0},{sight.z:0.0}) | night {p.Night.weight:0.00} | sun {p.Sun.intensity:0.00}"
                 + $" | shadows {p.Sun.shadows} | birds {(p.Birds.activeSelf ? "on" : "off")} | fog cleared {p.Fog.Count(f => (bool)Get(f, "_taken"))}/{p.Fog.Length}");
             AIGameContext context = gm.GameContext;
             for (int y = 0; y < context.Rows; y++)

@@ -280,6 +280,7 @@ namespace Host
             cameraGo.AddComponent<Animator>();
             Transform focus = Go("CameraFocus").transform;
             focus.position = centre;
+            cameraGo.transform.LookAt(focus);
             p.Camera = cameraGo.AddComponent<CameraController>();
             Set(p.Camera, "_camera", camera);
             Set(p.Camera, "_focusPoint", focus);

@@ -245,6 +245,7 @@ namespace AlvoVio.Ixletra
             {
                 if (gameCard.MoveAmount == newCard.MoveAmount && gameCard.Direction == newCard.Direction && gameCard.Rotation == newCard.Rotation)
                 {
+                    Destroy(newCard);
                     newCard = gameCard;
                     break;
                 }

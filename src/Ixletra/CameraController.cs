@@ -60,20 +60,19 @@ namespace AlvoVio.Ixletra
         {
             KeyboardMove();
 
-            // Both values come from the same rotation, so MoveTowards returns that rotation
-            // unchanged and only LookAt turns the camera.
-            Vector3 camOfsetRot = _camera.transform.rotation.eulerAngles;
-            Vector3 target = _camera.transform.rotation.eulerAngles;
+            // LookAt gives the target; the camera turns from last frame's rotation toward it by at
+            // most 10 degrees a second, the shorter way round.
+            Quaternion camOfsetRot = _camera.transform.rotation;
 
             if (_vCamera != null)
             {
                 _vCamera.transform.LookAt(_focusPoint);
-                _vCamera.transform.rotation = Quaternion.Euler(Vector3.MoveTowards(camOfsetRot, target, 10f * Time.deltaTime));
+                _vCamera.transform.rotation = Quaternion.RotateTowards(camOfsetRot, _vCamera.transform.rotation, 10f * Time.deltaTime);
             }
             else
             {
                 _camera.transform.LookAt(_focusPoint);
-                _camera.transform.rotation = Quaternion.Euler(Vector3.MoveTowards(camOfsetRot, target, 10f * Time.deltaTime));
+                _camera.transform.rotation = Quaternion.RotateTowards(camOfsetRot, _camera.transform.rotation, 10f * Time.deltaTime);
             }
 
             Zoom();

@@ -242,6 +242,7 @@ namespace AlvoVio.Ixletra
 
             GetComponent<RectTransform>().pivot = _originalPivot;
             _currentScale = _originalScale;
+            transform.rotation = _originalRotation;
 
             if (DEBUGSWITH)
             {

@@ -47,6 +47,7 @@ namespace AlvoVio.Ixletra
 
         public void ResetCoin()
         {
+            StopAllCoroutines();
             this.gameObject.transform.GetChild(0).gameObject.SetActive(true);
             _isCollected = false;
         }

@@ -871,17 +871,17 @@ namespace AlvoVio.Ixletra
                         _gameUIManager.PV.RPC("AddPlayedCard", player, _playedCardsQueue[i].ID, true, new Vector3(i, i, i), _playedCardsQueue[i].PlayerID);
                     }
                     #endregion
+
+                    #region RobotContext
+                    Vector3 rPos = _robotToControl.transform.position;
+                    Vector3 rDirection = Vector3Int.RoundToInt(_robotToControl.transform.forward);
+                    _robotToControl.photonView.RPC("Teleport", player, rPos.x, rPos.y, rPos.z, rDirection.x, rDirection.y, rDirection.z);
+                    #endregion
+
+                    _pv.RPC("UpdateUI", RpcTarget.All);
+
+                    EventManager.Instance.PhotonView.RPC("OnRejoinCompleteRPC", player);
                 }
-
-                #region RobotContext
-                Vector3 rPos = _robotToControl.transform.position;
-                Vector3 rDirection = Vector3Int.RoundToInt(_robotToControl.transform.forward);
-                _robotToControl.photonView.RPC("Teleport", player, rPos.x, rPos.y, rPos.z, rDirection.x, rDirection.y, rDirection.z);
-                #endregion
-
-                _pv.RPC("UpdateUI", RpcTarget.All);
-
-                EventManager.Instance.PhotonView.RPC("OnRejoinCompleteRPC", player);
             }
         }
 
@@ -939,10 +939,7 @@ namespace AlvoVio.Ixletra
         [PunRPC]
         public void ForceSyncBatteryRPC(int batteryLevel)
         {
-            if (_pv.IsMine)
-            {
-                _gameData.BatteryLevel = batteryLevel;
-            }
+            _gameData.BatteryLevel = batteryLevel;
             EventManager.Instance.OnBatteryLevelChangedEvent.Invoke();
         }
 

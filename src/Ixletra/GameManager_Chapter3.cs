@@ -39,8 +39,8 @@ namespace AlvoVio.Ixletra
         private Vector3 _robotLookDirection = Vector3.forward;
 
         /// <summary>
-        /// Coins already collected in earlier rounds; ResetCoins leaves these collected when the
-        /// round is replayed.
+        /// Coins already collected in earlier rounds, kept on the master; it sends them to every
+        /// client's ResetCoins, which leaves these collected when the round is replayed.
         /// </summary>
         private List<Coin> _savedGameCoins = new List<Coin>();
 
@@ -185,6 +185,10 @@ namespace AlvoVio.Ixletra
 
             }
 
+            // A win set by ExecuteCards this frame is not turned into a round reset.
+            if (_gameData.GameState == GameState.Win)
+                return;
+
             foreach (PlayerContext player in _players)
             {
                 if (player.DonePlacingCards == false)
@@ -218,7 +222,7 @@ namespace AlvoVio.Ixletra
             _playedCards.Clear();
 
             
-            // A coin collected in two rounds is added again each time; Contains in ResetCoins
+            // A coin collected in two rounds is added again each time; Contains in OnCardRemoved
             // gives the same result either way.
             foreach(Coin coin in GameContext.AISolver.Coins)
             {
@@ -295,7 +299,7 @@ namespace AlvoVio.Ixletra
                 _robotToControl.ForceStop();
 
                 // Reset the coins
-                _pv.RPC("ResetCoins", RpcTarget.All);
+                _pv.RPC("ResetCoins", RpcTarget.All, System.Array.ConvertAll(GameContext.AISolver.Coins, coin => _savedGameCoins.Contains(coin)));
 
                 // Reset the bot position
                 _robotToControl.photonView.RPC("Teleport", RpcTarget.All, (float)_robotStartPos.x, (float)_robotStartPos.y, (float)_robotStartPos.z, _robotLookDirection.x, _robotLookDirection.y, _robotLookDirection.z);
@@ -338,12 +342,12 @@ namespace AlvoVio.Ixletra
         }
 
         [PunRPC]
-        protected void ResetCoins()
+        protected void ResetCoins(bool[] savedCoins)
         {
             int counter = 0;
             foreach(Coin coin in GameContext.AISolver.Coins)
             {
-                if (_savedGameCoins.Contains(coin))
+                if (savedCoins[System.Array.IndexOf(GameContext.AISolver.Coins, coin)])
                     counter++;
                 else
                 {
@@ -408,11 +412,11 @@ namespace AlvoVio.Ixletra
                     if (convertedOptimalCard.MoveAmount > 0)
                     {
                         int cumulatedIndexes = 0;
-                        int movementTogether = 1;
+                        int movementTogether = 0;
 
                         // Example: an optimal move of 3 against played moves of 1 and 2. The sum 1
                         // is below 3, then it reaches 3, so 25 is added and currentIndex advances
-                        // by 3.
+                        // by 2, past both cards.
                         for (int j = currentIndex; j < _allPlayedCards.Count; j++)
                         {
                             cumulatedIndexes += _allPlayedCards[j].MoveAmount;
@@ -447,9 +451,9 @@ namespace AlvoVio.Ixletra
 
                         Rotation currentRotation = Rotation.None;
 
-                        // The loop bound is the constant 2, not a count taken from the played
-                        // cards, so this loop only runs when currentIndex is 0 or 1.
-                        for (int j = currentIndex; j < 2; j++)
+                        // Compares the played card at currentIndex with the one after it, when there
+                        // is one.
+                        for (int j = currentIndex; j < currentIndex + 2 && j < _allPlayedCards.Count; j++)
                         {
                             if (j == currentIndex)
                             {

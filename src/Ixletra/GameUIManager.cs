@@ -176,10 +176,10 @@ namespace AlvoVio.Ixletra
             Vector3 endPos = posTester.transform.position;
             var lerpedPos = Vector3.zero;
 
-            while (!lerpedPos.x.AlmostEquals(endPos.x, 0.1f) && !lerpedPos.y.AlmostEquals(endPos.y, 0.1f) && card != null)
+            while ((!lerpedPos.x.AlmostEquals(endPos.x, 0.1f) || !lerpedPos.y.AlmostEquals(endPos.y, 0.1f)) && card != null)
             {
                 // Each frame moves a fraction (deltaTime*3) of the remaining distance, which eases
-                // out. The loop stops once either axis is within 0.1.
+                // out. The loop stops once both axes are within 0.1.
                 lerpedPos = Vector3.Lerp(startPos, endPos, Time.deltaTime * 3f);
                 card.transform.position = lerpedPos;
                 startPos = lerpedPos;
@@ -225,6 +225,7 @@ namespace AlvoVio.Ixletra
             Card card = _gameManager.GetCardFromID(cardID);
             Destroy(_playedCardsParent.GetChild(index).gameObject);
             CardUI newCard = Instantiate(_cardPrefabSmall, _playedCardsParent);
+            _instantiatedPlayedCards[index] = newCard;
             newCard.SetCard(card.ID, index, false, false);
             newCard.SetColorID(playerID);
             newCard.CanMove = false;

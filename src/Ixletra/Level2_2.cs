@@ -103,7 +103,7 @@ namespace AlvoVio.Ixletra
             {
                 int suggestedCardID = _aiSolver.GetSuggestedCardIDAtIndex(_amountCardsRound - 1);
 
-                if (suggestedCardID != -1)
+                if (suggestedCardID != -1 && cardID != -1)
                 {
                     Card suggestedCard = GameManager.Instance.GetCardFromID(suggestedCardID);
                     Card playedCard = GameManager.Instance.GetCardFromID(cardID);
@@ -124,7 +124,8 @@ namespace AlvoVio.Ixletra
 
             if (cardID == -1)
             {
-                if (!_aiSolver.ShowSuggestedCard(true, _amountCardsRound))
+                // After a wrong card, suggestions stay stopped for the rest of the round.
+                if (!_playerPlayedWrongCard && !_aiSolver.ShowSuggestedCard(true, _amountCardsRound))
                 {
                     Debug.Log("Couldn't suggest a new card, make a popup for this");
                     _aiSolver.SetAssistantText(_pathEndText);

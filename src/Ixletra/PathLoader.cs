@@ -37,8 +37,8 @@ namespace AlvoVio.Ixletra
 		}
 
 		/// <summary>
-		/// coins[i] true means coin i is taken; converted to the same bit layout the generator
-		/// used.
+		/// coins[i] true means coin i is still on the board, as AISolver passes it; converted to
+		/// the same bit layout the generator used.
 		/// </summary>
 		public List<Position> GetPathOfPositions(int startPosX, int startPosY, QuirkyCircuitsAstar.Enums.Direction direction, bool[] coins)
 		{
@@ -140,7 +140,8 @@ namespace AlvoVio.Ixletra
 		}
 
 		/// <summary>
-		/// Sets bit i for each coin that is not taken, e.g. {true,false,true} gives 2.
+		/// Sets bit i for each coin that is no longer on the board (coins[i] false), which is the
+		/// generator's "coin i taken" bit, e.g. {true,false,true} gives 2.
 		/// </summary>
 		public static int CoinTakenArrayToInt(bool[] coins)
 		{

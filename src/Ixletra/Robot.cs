@@ -43,7 +43,7 @@ namespace AlvoVio.Ixletra
             {
                 // Integer division truncates toward zero, so this assumes positions lie on cell
                 // origins and on the positive side of the level corner.
-                int posX = (Mathf.RoundToInt(transform.position.x) +
+                int posX = (Mathf.RoundToInt(transform.position.x) -
                             Mathf.RoundToInt(_gameManager.GameContext.LevelLeftTopCoords.x)) /
                            Mathf.RoundToInt(_gameManager.Grid.CellSize.x);
 
@@ -106,10 +106,10 @@ namespace AlvoVio.Ixletra
         /// </summary>
         public bool Move(Card card)
         {
-            // Clears any stop request left from an earlier card so it cannot cancel this one.
-            _forceStop = false;
             if (!_startedMoving)
             {
+                // Clears any stop request left from an earlier card so it cannot cancel this one.
+                _forceStop = false;
                 if (card.Rotation != Rotation.None)
                 {
                     Rotate(card.Rotation);
@@ -273,10 +273,11 @@ namespace AlvoVio.Ixletra
                    _navMeshAgent.velocity.sqrMagnitude != 0f
             )
             {
-                // A force stop ends the walk early, but the robot is still snapped to the planned
-                // destination below.
+                // A force stop ends the walk early; the robot stays where it is now (a replay has
+                // teleported it back) instead of snapping to the planned destination below.
                 if (_forceStop)
                 {
+                    destPosition = transform.position;
                     _forceStop = false;
                     _navMeshAgent.ResetPath();
                     _navMeshAgent.velocity = Vector3.zero;
@@ -298,7 +299,10 @@ namespace AlvoVio.Ixletra
 
             yield return new WaitForSeconds(PauseTimePerMove);
 
-            // Removes any drift left by the agent so the next grid read is exact.
+            // Removes any drift left by the agent so the next grid read is exact. A force stop
+            // during the pause also leaves the robot where a replay has teleported it.
+            if (_forceStop)
+                destPosition = transform.position;
             transform.position = destPosition;
 
             _navMeshAgent.ResetPath();

@@ -110,14 +110,22 @@ namespace Tests.Ixletra
 
         /// <summary>
         /// Against the optimal F2 L F3 R F1: F2 and L match (50 each), F1+F2 make up F3 (25, and
-        /// the count jumps one card past them), F1 for R misses (5), and the last optimal card
-        /// finds no played card left (55).
+        /// the count moves past both), then R and F1 match (50 each).
         /// </summary>
         [Fact]
         public void ChapterThreeScoresMatchesCombinationsAndMisses()
         {
             Session session = Play("Level3_1", "click Card F2\nwait 3\nclick Card L\nwait 2\nclick Card F1\nwait 2\nclick Card F2\nwait 3\nclick Card R\nwait 2\nclick Card F1\nwait 5");
-            Assert.Contains("Scoretext: \"Score: 185\"", session.Show(1));
+            Assert.Contains("Scoretext: \"Score: 225\"", session.Show(1));
+        }
+
+        [Fact]
+        public void ChapterThreeCardRemovedWhileTheRobotRunsItReplaysFromTheRoundsStart()
+        {
+            Session session = Play("Level3_1", "click Card F2\nwait 3\nclick Card F3\nwait 0.2\nclick Played F3\nwait 3");
+            Assert.Contains("robot: cell (3,1) facing North", session.Show(1));
+            session.RunAll("click Card F3\nwait 0.6\nclick Played F3\nwait 3");
+            Assert.Contains("robot: cell (3,1) facing North", session.Show(1));
         }
 
         [Fact]

@@ -87,6 +87,8 @@ namespace Tests.Ixletra
             Assert.Contains("camera: focus (4.1,-4.0) distance 7.1", after);
             Assert.Contains("shadows None | birds off", after);
             Assert.DoesNotContain("PausePanel", after);
+            Play(session, "axis Horizontal -1\nwait 1");
+            Assert.Contains("camera: focus (4.0,-4.0) distance 7.1 looks at (4.0,-4.0)", session.Show(1));
         }
 
         [Fact]
