@@ -203,9 +203,10 @@ namespace QuirkyCircuitsAstar
 
         public ExtendedGizmoStatus ComputeNextStatus(Card card)
         {
-            // A zero-step, no-rotation card counts as a new life rather than a move.
+            // A zero-step, no-rotation card counts as a new life rather than a move, and only while
+            // a life is left.
             if (card.IsNewLife()) {
-                return ComputeNextStatusNewLife();
+                return NumberOfLivesLeft > 0 ? ComputeNextStatusNewLife() : null;
             }
             var newGizmo = Game.MoveGizmo(GizmoStatus, card);
 

@@ -120,6 +120,17 @@ namespace Tests.Solver
         }
 
         [Fact]
+        public void ANewLifeCardRefillsTheDeckOnlyWhileLivesRemain()
+        {
+            GameContext game = Puzzle();
+            game.NumberOfLives = 1;
+            var start = new ExtendedGizmoStatus(game.InitialGizmoStatus, game);
+            ExtendedGizmoStatus refilled = start.ComputeNextStatus(new Card(Rotation.NoRotation, 0));
+            Assert.Equal((0, 1), (refilled.NumberOfLivesLeft, refilled.NumberOfCardsPlayed));
+            Assert.Null(refilled.ComputeNextStatus(new Card(Rotation.NoRotation, 0)));
+        }
+
+        [Fact]
         public void InvalidCardsAndMissingCardsAreRefused()
         {
             Assert.Throws<ArgumentException>(() => new Card(Rotation.NoRotation, 4));
