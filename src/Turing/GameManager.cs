@@ -457,8 +457,8 @@ namespace AlvoVio.Turing
 
 
             // Every controller's owner must be active, and the controller count must equal the
-            // room's player count.
-            if(_allPlayers.Length == PhotonNetwork.CurrentRoom.PlayerCount)
+            // room's player count, less the master when it only moderates.
+            if(_allPlayers.Length == PhotonNetwork.CurrentRoom.PlayerCount - (GeneralSettings.IsModeratorPlaying ? 0 : 1))
             {
                 return true;
             }

@@ -90,6 +90,7 @@ namespace AlvoVio.Turing
             switch (_gameManager.GameState)
             {
                 case GameState.PreSetup:
+                case GameState.Setup:
                 case GameState.FirstChat:
                     _animator.SetInteger("GameState", 1);
                     break;
@@ -115,6 +116,9 @@ namespace AlvoVio.Turing
         /// Stores the size it was built for, so Update can tell when the screen no longer matches.
         /// </summary>
         private void CreateOverlayRenderTexture() {
+            // The texture of the old size is released; the camera and image get the new one below.
+            if (_overlayUIMaskRT)
+                Destroy(_overlayUIMaskRT);
             _windowWidth = Screen.width;
             _windowHeight = Screen.height;
             _overlayUIMaskRT = new RenderTexture(_windowWidth, _windowHeight, depth: 24, format: RenderTextureFormat.Default);

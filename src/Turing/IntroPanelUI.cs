@@ -38,13 +38,12 @@ namespace AlvoVio.Turing
             //Turn off the right arrows if we are at the end of the page.
             if (_currIndex >= _textPanels.Length - 1)
             {
-                // With a single page, the next arrow is hidden from the start. The confirm button
-                // stays hidden here regardless.
+                // With a single page, the next arrow is hidden from the start.
                 SetNextArrow(false);
             }
 
-            //Turn off the confirm button at the start.
-            SetConfirmButton(false);
+            //Turn off the confirm button at the start, unless the first page is the last.
+            SetConfirmButton(_currIndex >= _textPanels.Length - 1);
 
             // This assumes the first page is the one visible in the scene and that at least one
             // page exists.

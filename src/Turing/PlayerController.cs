@@ -710,9 +710,12 @@ namespace AlvoVio.Turing
             
             if (_gameManager.GameState == GameState.AssignSuspicions)
             {
-                // In the suspicion phase this marks the restored hunch player, not the three
-                // restored suspicion players.
-                _assignedHunchPlayer?.PlayerUI.AddTokenMark(true, 1);
+                // In the suspicion phase the three restored suspicion players are marked, slot i
+                // with amount i + 1.
+                for (int i = 0; i < _assignedSuspicionPlayers.Length; i++)
+                {
+                    _assignedSuspicionPlayers[i]?.PlayerUI.AddTokenMark(true, i + 1);
+                }
                 
                 if (HasLockedinSuspicion == false)
                 {
@@ -778,9 +781,8 @@ namespace AlvoVio.Turing
                 int suspicionViewID2 = (int)stream.ReceiveNext();
                 int suspicionViewID3 = (int)stream.ReceiveNext();
                 
-                // Only positive view IDs are applied, so a -1 from the writer never clears a slot
-                // that is already set here. A cleared hunch or suspicion on the owner reaches
-                // other clients only through HandOutTokens, which clears both locally.
+                // A -1 from the writer clears the slot here too, so a hunch or suspicion the owner
+                // moved or took back is not kept in this copy.
                 if (hunchViewID > 0)
                 {
                     // The lookup runs only when the reference is missing or points at a different
@@ -791,6 +793,10 @@ namespace AlvoVio.Turing
                         _assignedHunchPlayer = PhotonNetwork.GetPhotonView(hunchViewID)?.GetComponent<PlayerController>();
                     }
                 }
+                else
+                {
+                    _assignedHunchPlayer = null;
+                }
                                 
                 if (suspicionViewID1 > 0)
                 {
@@ -798,6 +804,10 @@ namespace AlvoVio.Turing
                     {
                         _assignedSuspicionPlayers[0] = PhotonNetwork.GetPhotonView(suspicionViewID1)?.GetComponent<PlayerController>();
                     }
+                }
+                else
+                {
+                    _assignedSuspicionPlayers[0] = null;
                 }
                 
                 if (suspicionViewID2 > 0)
@@ -807,6 +817,10 @@ namespace AlvoVio.Turing
                         _assignedSuspicionPlayers[1] = PhotonNetwork.GetPhotonView(suspicionViewID2)?.GetComponent<PlayerController>();
                     }
                 }
+                else
+                {
+                    _assignedSuspicionPlayers[1] = null;
+                }
                 
                 if (suspicionViewID3 > 0)
                 {
@@ -814,6 +828,10 @@ namespace AlvoVio.Turing
                     {
                         _assignedSuspicionPlayers[2] = PhotonNetwork.GetPhotonView(suspicionViewID3)?.GetComponent<PlayerController>();
                     }
+                }
+                else
+                {
+                    _assignedSuspicionPlayers[2] = null;
                 }
                 
             }

@@ -133,6 +133,8 @@ namespace AlvoVio.Turing
                     {
                         List<PlayerController> playerControllers = new List<PlayerController>();
                         playerControllers.AddRange(_gameManager.AllPlayers);
+                        // A controller destroyed after a player left is no row to sort.
+                        playerControllers.RemoveAll(player => player == null);
 
                         // The comparer never returns 0 for two non-null players, even when their
                         // suspicion is equal, so the order of ties is not defined.

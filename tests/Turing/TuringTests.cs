@@ -113,6 +113,11 @@ namespace Tests.Turing
             Assert.Contains("Rank panel: 1:free 2:free 3:used", game.Show(human));
             game.Run($"@{human} click Rank1Button\n@{human} click LockInButton");
             Assert.Contains("[button] LockInButton", game.Show(human));
+            // Moving the AI from rank 3 to rank 2 frees rank 3 on every copy, so a rejoin gives it back free.
+            int mover = game.Players.Last(c => c != ai && c != 1);
+            game.Run($"@{mover} click {game.Title(ai)}\n@{mover} click Rank3Button\n@{mover} click {game.Title(ai)}\n@{mover} click Rank2Button\nwait 0.5\n@{mover} drop\nwait 1.5\n@{mover} rejoin\nwait 3\n@{mover} click {game.Title(ai)}");
+            Assert.Contains("Rank panel: 1:free 2:given here 3:free", game.Show(mover));
+            game.Run($"@{mover} click {game.Title(ai)}");
             game.Suspicions(c => game.Players.Where(p => p != c).OrderBy(p => p == ai ? 0 : 1).ToArray());
 
             // Scoring: the AI has the most suspicion, so the humans win; every role is revealed.
@@ -180,6 +185,12 @@ namespace Tests.Turing
                 Assert.Equal(3, Revealed(end, "Human"));
             }
             Assert.DoesNotContain("Exception", game.Run("@1 log"));
+
+            // The master that only moderates waits for the players alone to be back.
+            game.Run("@3 drop\nwait 1.5");
+            Assert.Contains("ReconnectPanel", game.Show(1));
+            game.Run("@3 rejoin\nwait 3");
+            Assert.DoesNotContain("ReconnectPanel", game.Show(1));
         }
 
         [Fact]
