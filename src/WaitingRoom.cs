@@ -174,9 +174,9 @@ public class WaitingRoom : MonoBehaviour, IPunObservable
                     _waitingTimer = _waitingTime;
                 }
 
-                // Either everyone is ready or the countdown has passed zero; _isLevelLoaded keeps
-                // the RPC from being sent again every frame.
-                if (allready || _waitingTimer < 0)
+                // Either everyone is ready or the countdown has passed zero, with at least the
+                // required players; _isLevelLoaded keeps the RPC from being sent again every frame.
+                if ((allready || _waitingTimer < 0) && _players.Count >= _minRequiredPlayers)
                 {
                     if (!_isLevelLoaded)
                     {
@@ -201,10 +201,12 @@ public class WaitingRoom : MonoBehaviour, IPunObservable
             {
                 _waitingForPlayersPanel.SetActive(false);
                 _enoughPlayersJoined = true;
-                _readyButton.gameObject.SetActive(true);
+                // A master that only moderates keeps the force start button instead.
+                _readyButton.gameObject.SetActive(!PhotonNetwork.IsMasterClient || _isModeratorPlaying);
             }
             else
             {
+                _enoughPlayersJoined = false;
                 _waitingPanelPlayerCount.text = string.Format("{0} / {1}", _players.Count, _minRequiredPlayers);
                 _waitingForPlayersPanel.SetActive(true);
                 _readyButton.gameObject.SetActive(false);

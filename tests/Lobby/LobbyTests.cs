@@ -57,6 +57,22 @@ namespace Tests.Lobby
         }
 
         [Fact]
+        public void AModeratorGetsNoReadyButtonAndTooFewPlayersDoNotStart()
+        {
+            var session = new Session("turing", new[] { "Mod", "Ann", "Bob", "Cas", "Dee" });
+            session.RunAll("toggle ModeratorPlaysToggle off\ntype RoomNameField Quiz\nclick Create room\nwait 1\n@2 click Quiz\n@3 click Quiz\n@4 click Quiz\n@5 click Quiz\nwait 1");
+            string room = session.Show(1);
+            Assert.Contains("[button] ForceStartButton", room);
+            Assert.DoesNotContain("ReadyButton", room);
+
+            // Three of four ready, then the fourth leaves: all left are ready, but four are needed.
+            session.RunAll("@2 click ReadyButton\n@3 click ReadyButton\n@4 click ReadyButton\nwait 1\n@5 click LeaveButton\nwait 7");
+            room = session.Show(1);
+            Assert.Contains("scene WaitingRoom", room);
+            Assert.Contains("PlayerCount: \"3 / 4\"", room);
+        }
+
+        [Fact]
         public void LeavingTheWaitingRoomGoesBackToTheLobby()
         {
             var session = new Session("ixletra", new[] { "Ann", "Bob" });
