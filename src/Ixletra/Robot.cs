@@ -273,12 +273,10 @@ namespace AlvoVio.Ixletra
                    _navMeshAgent.velocity.sqrMagnitude != 0f
             )
             {
-                // A force stop ends the walk early; the robot stays where it is now (a replay has
-                // teleported it back) instead of snapping to the planned destination below.
+                // A force stop ends the walk early; the snap below then leaves the robot where a
+                // replay has teleported it.
                 if (_forceStop)
                 {
-                    destPosition = transform.position;
-                    _forceStop = false;
                     _navMeshAgent.ResetPath();
                     _navMeshAgent.velocity = Vector3.zero;
                     break;
@@ -299,8 +297,9 @@ namespace AlvoVio.Ixletra
 
             yield return new WaitForSeconds(PauseTimePerMove);
 
-            // Removes any drift left by the agent so the next grid read is exact. A force stop
-            // during the pause also leaves the robot where a replay has teleported it.
+            // Removes any drift left by the agent so the next grid read is exact. After a force
+            // stop, in the walk or the pause, the robot stays where a replay has teleported it;
+            // the next card's start clears the request.
             if (_forceStop)
                 destPosition = transform.position;
             transform.position = destPosition;
