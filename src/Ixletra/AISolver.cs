@@ -187,6 +187,11 @@ namespace AlvoVio.Ixletra
             {
                 // Get path from the optimal paths (the one we manually generated) contained in a file
                 int optimalPathIndex = _pathLoader.GetOptimalPathBattery(_gameManager.TotalPlayedCardsCount);
+                // -1 means the played cards are past the optimal path, so there is no card to give.
+                if (optimalPathIndex == -1)
+                {
+                    return -1;
+                }
                 result = _pathLoader.GetOptimalPathOfCards(optimalPathIndex);
             }
             else

@@ -85,6 +85,8 @@ namespace Tests.Ixletra
             Assert.Equal(11, refused.Split("[clickable] Card ").Length - 1);
             only.RunAll(PlayCards(optimal) + "\nwait 1");
             Assert.Contains("Text: \"Dit is het einde van mijn suggestie berekening.\"", only.Show(1));
+            only.RunAll("click Card U");
+            Assert.Contains("[clickable] Card U", only.Show(1));
             only.RunAll("click LockInButton\nwait 30");
             Assert.Contains("robot: cell (3,0) facing East | coins 1/1 | battery 11/11", only.Show(1));
         }
