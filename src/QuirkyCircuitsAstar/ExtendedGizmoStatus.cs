@@ -70,16 +70,16 @@ namespace QuirkyCircuitsAstar
                       + (int)(NumberOfCardsPlayed * HeuristicParameters.CardWorth);
             if (HeuristicParameters.PreferedCoinMultiplier > 0) {
                 // Becomes false only while the preferred coin is still on the board.
-                bool goodCoinNotCollected = true;
+                bool preferredCoinCollected = true;
                 foreach (Position pos in CoinsToBeCollected) {
                     if (pos.X == HeuristicParameters.PreferedCoinX && pos.Y == HeuristicParameters.PreferedCoinY) {
-                        goodCoinNotCollected = false;
+                        preferredCoinCollected = false;
                     }
                 }
 
                 // Once the preferred coin is taken the score drops by CoinProximityWorth times
                 // (multiplier - 1), 400 with defaults; while it remains, it rises by 100.
-                if (goodCoinNotCollected) {
+                if (preferredCoinCollected) {
                     heuristic -= (int)(HeuristicParameters.CoinProximityWorth * HeuristicParameters.PreferedCoinMultiplier - HeuristicParameters.CoinProximityWorth);
                 }else {
                     heuristic += (int) HeuristicParameters.CoinProximityWorth;
@@ -118,14 +118,14 @@ namespace QuirkyCircuitsAstar
                       + (int)(NumberOfCardsPlayed * HeuristicParameters.CardWorth);
             }
             if (HeuristicParameters.PreferedCoinMultiplier > 0) {
-                bool goodCoinNotCollected = true;
+                bool preferredCoinCollected = true;
                 foreach (Position pos in CoinsToBeCollected) {
                     if (pos.X == HeuristicParameters.PreferedCoinX && pos.Y == HeuristicParameters.PreferedCoinY) {
-                        goodCoinNotCollected = false;
+                        preferredCoinCollected = false;
                     }
                 }
 
-                if (goodCoinNotCollected) {
+                if (preferredCoinCollected) {
                     heuristic -= (int)(HeuristicParameters.CoinProximityWorth * HeuristicParameters.PreferedCoinMultiplier - HeuristicParameters.CoinProximityWorth);
                 }
                 else {
