@@ -64,7 +64,7 @@ namespace QuirkyCircuitsAstar
         }
 
         public int GetMoonMonsterHeuristic() {
-            // Same base as V3, but collected coins also scale by CollectedCoinMultiplier.
+            // Same base as V3, plus the preferred-coin and distance-from-start terms below.
             int heuristic = -(int)(CoinsToBeCollected.Sum(x => CoinWorth(x)) + (Game.Coins.Count - CoinsToBeCollected.Count) * HeuristicParameters.CoinProximityWorth * HeuristicParameters.CollectedCoinMultiplier)
                     + (int)(GizmoStatus.PositionGizmo.ManhattenDistanceTo(Game.GoalPosition) * HeuristicParameters.GoalDistanceMultiplier)
                       + (int)(NumberOfCardsPlayed * HeuristicParameters.CardWorth);
