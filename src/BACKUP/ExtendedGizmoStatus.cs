@@ -163,9 +163,8 @@ namespace BACKUP
             }
             // The constructor fills CardsLeft and coins from the game, and the initializer then
             // replaces them with this move's values.
-            ExtendedGizmoStatus result = new ExtendedGizmoStatus(newGizmo, Game)
+            return new ExtendedGizmoStatus(newGizmo, Game)
                 { LastCardPlayed = card, CoinsToBeCollected = newCoins, CardsLeft = newCards };
-            return result;
         }
 
         public string StatusAsString()

@@ -156,10 +156,9 @@ namespace QuirkyCircuitsAstar
 
         public int GetMoonMonsterHeuristicV3()
         {
-            int heuristic = -(int)(CoinsToBeCollected.Sum(x => CoinWorth(x)) + (Game.Coins.Count - CoinsToBeCollected.Count) * HeuristicParameters.CoinProximityWorth * HeuristicParameters.CollectedCoinMultiplier)
+            return -(int)(CoinsToBeCollected.Sum(x => CoinWorth(x)) + (Game.Coins.Count - CoinsToBeCollected.Count) * HeuristicParameters.CoinProximityWorth * HeuristicParameters.CollectedCoinMultiplier)
                 + (int)(GizmoStatus.PositionGizmo.ManhattenDistanceTo(Game.GoalPosition) * HeuristicParameters.GoalDistanceMultiplier)
                       + (int)(NumberOfCardsPlayed * HeuristicParameters.CardWorth);
-            return heuristic;
         }
 
         /// <summary>
@@ -232,9 +231,8 @@ namespace QuirkyCircuitsAstar
                 }
             }
 
-            ExtendedGizmoStatus result = new ExtendedGizmoStatus(newGizmo, Game)
+            return new ExtendedGizmoStatus(newGizmo, Game)
                 { LastCardPlayed = card, CoinsToBeCollected = newCoins, CardsLeft = newCards, NumberOfCardsPlayed = NumberOfCardsPlayed+1 , NumberOfLivesLeft = NumberOfLivesLeft};
-            return result;
         }
         /// <summary>
         /// Keeps pose and coins, refills the deck from Game.Cards, and uses up one life while still
@@ -244,13 +242,12 @@ namespace QuirkyCircuitsAstar
 
             // Coin set and deck are assigned by reference, not copied, so this child shares them
             // with the parent and the game.
-            ExtendedGizmoStatus result = new ExtendedGizmoStatus(GizmoStatus, Game) { 
+            return new ExtendedGizmoStatus(GizmoStatus, Game) { 
                 LastCardPlayed = new Card(Enums.Rotation.NoRotation, 0), 
                 CoinsToBeCollected = CoinsToBeCollected, 
                 CardsLeft = Game.Cards, 
                 NumberOfCardsPlayed = NumberOfCardsPlayed+1, 
                 NumberOfLivesLeft = NumberOfLivesLeft-1 };
-            return result;
 
         }
 
