@@ -86,27 +86,27 @@ namespace AlvoVio.Ixletra
                         pos.x = pos.x + width;
                 }
 
-                float angleInRadians2;
+                float angleInRadians;
                 // Horizontal distance from centre as a fraction of all children's total width; it
                 // sets how far the angle is lerped, so outer cards tilt more. A zero total width
                 // would divide by zero.
-                var halfWidth = Mathf.Abs((fromPos.x + pos.x) / totalWidthChildren);
+                var distanceFraction = Mathf.Abs((fromPos.x + pos.x) / totalWidthChildren);
                 if (pos.x < 0f)
-                    angleInRadians2 = Mathf.Lerp(1.57079637f, 2.0943952f, _rotationIntensity * halfWidth);
+                    angleInRadians = Mathf.Lerp(1.57079637f, 2.0943952f, _rotationIntensity * distanceFraction);
                 else
-                    angleInRadians2 = Mathf.Lerp(1.57079637f, 1.04719758f, _rotationIntensity * halfWidth);
+                    angleInRadians = Mathf.Lerp(1.57079637f, 1.04719758f, _rotationIntensity * distanceFraction);
 
-                var angle2 = 270f + (angleInRadians2 * 57.29578f);
-                var rotation2 = Quaternion.Euler(0f, 0f, angle2);
+                var angle = 270f + (angleInRadians * 57.29578f);
+                var rotation = Quaternion.Euler(0f, 0f, angle);
                 // Cards drop lower the more they are tilted, scaled by radius and height modifier,
                 // which gives the arc shape.
-                var offsetFromZeroPos = Mathf.Sin(angle2 * (Mathf.PI / 180)) * _radius * _heightModifier;
+                var offsetFromZeroPos = Mathf.Sin(angle * (Mathf.PI / 180)) * _radius * _heightModifier;
                 pos.y -= fromPos.y + Mathf.Abs(offsetFromZeroPos);
 
                 card.RectTransform.anchoredPosition = pos;
                 // Rotation moves 10% toward the target each frame, so cards ease into place
                 // instead of snapping.
-                var rot = Quaternion.Lerp(child.rotation, rotation2, 0.1f);
+                var rot = Quaternion.Lerp(child.rotation, rotation, 0.1f);
                 child.rotation = rot;
             }
         }

@@ -411,7 +411,7 @@ namespace AlvoVio.Ixletra
                     // Check for movement card combination
                     if (convertedOptimalCard.MoveAmount > 0)
                     {
-                        int cumulatedIndexes = 0;
+                        int cumulatedMovement = 0;
                         int movementTogether = 0;
 
                         // Example: an optimal move of 3 against played moves of 1 and 2. The sum 1
@@ -419,13 +419,13 @@ namespace AlvoVio.Ixletra
                         // by 2, past both cards.
                         for (int j = currentIndex; j < _allPlayedCards.Count; j++)
                         {
-                            cumulatedIndexes += _allPlayedCards[j].MoveAmount;
+                            cumulatedMovement += _allPlayedCards[j].MoveAmount;
 
-                            if (cumulatedIndexes < convertedOptimalCard.MoveAmount)
+                            if (cumulatedMovement < convertedOptimalCard.MoveAmount)
                             {
                                 movementTogether++;
                             }
-                            else if (cumulatedIndexes == convertedOptimalCard.MoveAmount)
+                            else if (cumulatedMovement == convertedOptimalCard.MoveAmount)
                             {
                                 Debug.Log($"Combination of movement Succeeded, adding {defaultScore / 2} score");
                                 movementTogether++;

@@ -30,12 +30,12 @@ namespace AlvoVio.Ixletra
                 if (_gameManager)
                 {
                     // GameTime is in seconds, for example 75.4 gives 1:15.
-                    int time = Mathf.FloorToInt(_gameManager.GameTime / 60);
+                    int minutes = Mathf.FloorToInt(_gameManager.GameTime / 60);
                     int seconds = Mathf.FloorToInt(_gameManager.GameTime % 60);
 
                     // Turns red and animates from 0:09 down; at 0:10 or higher the colour returns
                     // to the starting one.
-                    if (time == 0 && seconds < 10)
+                    if (minutes == 0 && seconds < 10)
                     {
                         _text.color = Color.red;
                         _animator.speed = 1f;
@@ -46,7 +46,7 @@ namespace AlvoVio.Ixletra
                         _animator.speed = 0f;
                     }
 
-                    _text.text = string.Format("{0:0}:{1:00}", time, seconds);
+                    _text.text = string.Format("{0:0}:{1:00}", minutes, seconds);
                 }
                 else
                 {

@@ -103,11 +103,11 @@ namespace AlvoVio.Ixletra
             _allPaths.YMax = _gameContext.Rows;
             _allPaths.DirMax = _amountOfDirections;
             _allPaths.CoinMax = amountOfCoinOptions;
-            PathEntry temp = new PathEntry();
+            PathEntry emptyEntry = new PathEntry();
             for (int i = 0; i < amountOfPaths; i++)
             {
                 // Every slot holds the same PathEntry instance until overwritten.
-                _allPaths.Paths.Add(temp);
+                _allPaths.Paths.Add(emptyEntry);
             }
             // Same reference as _gameContext, so the loop changes Coins and the start status of
             // the context passed in.

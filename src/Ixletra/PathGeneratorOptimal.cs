@@ -45,7 +45,7 @@ namespace AlvoVio.Ixletra
 			var goalPosition = context.GameContext.GoalPosition;
 			var orig = context.GameContext;
 
-			List<PathEntry> _pathEntries = new List<PathEntry>();
+			List<PathEntry> pathEntries = new List<PathEntry>();
 			AllPaths allPaths = new AllPaths();
 			allPaths = new AllPaths();
 			allPaths.XMax = orig.Columns;
@@ -76,7 +76,7 @@ namespace AlvoVio.Ixletra
 				var pathEntry = new PathEntry();
 				pathEntry.Cards = _aStarSolver.GetPathOfCards();
 				pathEntry.Positions = _aStarSolver.GetPathOfPositions();
-				_pathEntries.Add(pathEntry);
+				pathEntries.Add(pathEntry);
 				allPaths.Paths.Add(pathEntry);
 
 				if (counter % 10 == 0)
