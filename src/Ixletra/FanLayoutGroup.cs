@@ -106,8 +106,7 @@ namespace AlvoVio.Ixletra
                 card.RectTransform.anchoredPosition = pos;
                 // Rotation moves 10% toward the target each frame, so cards ease into place
                 // instead of snapping.
-                var rot = Quaternion.Lerp(child.rotation, rotation, 0.1f);
-                child.rotation = rot;
+                child.rotation = Quaternion.Lerp(child.rotation, rotation, 0.1f);
             }
         }
     }

@@ -25,8 +25,6 @@ namespace AlvoVio.Ixletra
         {
             if (_text)
             {
-                string currentTime = "";
-
                 if (_gameManager)
                 {
                     // GameTime is in seconds, for example 75.4 gives 1:15.
@@ -50,7 +48,7 @@ namespace AlvoVio.Ixletra
                 }
                 else
                 {
-                    _text.text = currentTime;
+                    _text.text = "";
                 }
             }
         }

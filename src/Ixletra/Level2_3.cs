@@ -58,7 +58,6 @@ namespace AlvoVio.Ixletra
             else
             {
                 _cardsPlayedRound.Add(cardID);
-                Card playedCard = GameManager.Instance.GetCardFromID(cardID);
 
                 if (!_aiSolver.ShowSuggestedCard(true, _amountCardsRound))
                 {

@@ -47,7 +47,6 @@ namespace AlvoVio.Ixletra
 
 			List<PathEntry> pathEntries = new List<PathEntry>();
 			AllPaths allPaths = new AllPaths();
-			allPaths = new AllPaths();
 			allPaths.XMax = orig.Columns;
 			allPaths.YMax = orig.Rows;
 			// Fixed values; only Paths is read back by index for this file.
@@ -95,8 +94,7 @@ namespace AlvoVio.Ixletra
 			while (counter < maxTries);
 
 			Debug.Log("Calculated optimal path");
-			var result = JsonUtility.ToJson(allPaths);
-			CreateFile(result);
+			CreateFile(JsonUtility.ToJson(allPaths));
 		}
 
 		private void CreateFile(string file)

@@ -253,9 +253,6 @@ namespace AlvoVio.Ixletra
                 destPos += worldDirection;
             }
 
-            // Keeps the destination an integer grid point.
-            destPos = Vector3Int.RoundToInt(destPos);
-
             StartCoroutine(StartMovement(destPos, hitObstacle));
         }
 
