@@ -42,11 +42,11 @@ namespace AlvoVio.Ixletra
 
         private void LateUpdate()
         {
-            // Counted before the loop so each card's tilt can be scaled against the width of the
-            // whole hand.
             if (_disabled)
                 return;
 
+            // Counted before the loop so each card's tilt can be scaled against the width of the
+            // whole hand.
             var totalWidthChildren = 0f;
             foreach (RectTransform child in transform)
                 totalWidthChildren += child.GetComponent<RectTransform>().rect.width;

@@ -161,7 +161,7 @@ namespace AlvoVio.Ixletra
                     StartCoroutine(MoveRobot(card));
                 }
             }
-            // Move the robot to the final place
+            // No card left in the queue and the robot is on the goal: the level is won
             else if (RobotReachedDestination)
             {
                 _allPlayedCards.AddRange(_playedCards);

@@ -88,8 +88,8 @@ namespace AlvoVio.Ixletra
                 CardUI newCard = Instantiate(_cardPrefab, _cardsParent);
                 newCard.SetCard(cards[i].ID, i);
                 _instantiatedCards.Add(newCard);
-                newCard.CanMove = _canCardsMove;
                 // New cards take the current movement lock so a redraw can't unlock dragging.
+                newCard.CanMove = _canCardsMove;
                 newCard.SkipZoomFrame = true;
                 PlayerContext owner = null;
 

@@ -79,9 +79,10 @@ namespace AlvoVio.Ixletra
 
 
                 _aiGameContext.Init();
-                // The first time limit comes from _length and the second from _lengthSecondTry.
-                // _minCardLength is passed through. The callback argument is null, so _paths is
-                // not filled from here.
+                // The time limit comes from _length. _lengthSecondTry is passed as a second one,
+                // which CalculateAllPaths leaves unused: a route shorter than _minCardLength cards is
+                // searched again with that card count as its bound. The callback argument is null,
+                // so _paths is not filled from here.
                 StartCoroutine(PathGenerator.CalculateAllPaths(_aiGameContext, TimeSpan.FromSeconds(_length), null, TimeSpan.FromSeconds(_lengthSecondTry), _minCardLength));
             }
             if (GUI.Button(new Rect(300, 50, 200, 100), "Calculate optimal path"))
