@@ -843,7 +843,8 @@ namespace AlvoVio.Ixletra
                 {
                     if (item.PhotonView.ViewID == viewID && item.PhotonView.IsOwnerActive == true)
                     {
-                        player = item.PhotonView.Owner;                        Debug.LogError($"Found Owner  {player.NickName}  {viewID}");
+                        player = item.PhotonView.Owner;
+                        Debug.LogError($"Found Owner  {player.NickName}  {viewID}");
                     }
                 }
 
