@@ -96,7 +96,7 @@ namespace AlvoVio.Ixletra
                 else
                     angleInRadians = Mathf.Lerp(1.57079637f, 1.04719758f, _rotationIntensity * distanceFraction);
 
-                var angle = 270f + (angleInRadians * 57.29578f);
+                var angle = 270f + (angleInRadians * Mathf.Rad2Deg);
                 var rotation = Quaternion.Euler(0f, 0f, angle);
                 // Cards drop lower the more they are tilted, scaled by radius and height modifier,
                 // which gives the arc shape.
