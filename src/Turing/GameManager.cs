@@ -162,26 +162,21 @@ namespace AlvoVio.Turing
                 // order.
                 _pv.RPC("SetCardIDs", RpcTarget.All);
 
-                // Assigning a List copies the reference, so each Shuffle reorders the serialized
-                // list itself. Lookups use IndexInDeck, not the list position, so they are not
-                // affected by this.
-                var questionCardCopy = _unshuffledQuestionCards;
-                questionCardCopy.Shuffle();
-                var traitCardAICopy = _unshuffledAITraitCards;
-                traitCardAICopy.Shuffle();
-                var traitCardHumanCopy = _unshuffledHumanTraitCards;
-                traitCardHumanCopy.Shuffle();
-                var backgroundCardCopy = _unshuffledBackgroundCards;
-                backgroundCardCopy.Shuffle();
+                // Each Shuffle reorders the serialized list itself. Lookups use IndexInDeck, not the
+                // list position, so they are not affected by this.
+                _unshuffledQuestionCards.Shuffle();
+                _unshuffledAITraitCards.Shuffle();
+                _unshuffledHumanTraitCards.Shuffle();
+                _unshuffledBackgroundCards.Shuffle();
                 
-                for (int i = 0; i < questionCardCopy.Count; i++)
+                for (int i = 0; i < _unshuffledQuestionCards.Count; i++)
                 {
-                    _questionCardDeck.Enqueue(questionCardCopy[i]);
+                    _questionCardDeck.Enqueue(_unshuffledQuestionCards[i]);
                 }
 
-                for (int k = 0; k < backgroundCardCopy.Count; k++)
+                for (int k = 0; k < _unshuffledBackgroundCards.Count; k++)
                 {
-                    _backgroundCardsDeck.Enqueue(backgroundCardCopy[k]);
+                    _backgroundCardsDeck.Enqueue(_unshuffledBackgroundCards[k]);
                 }
                 
                 // The trait deck holds exactly enough cards for two cards each now and one more in
@@ -193,12 +188,12 @@ namespace AlvoVio.Turing
                 
                 for (int n = 0; n < numberOfHumanCards; n++)
                 {
-                    combinedCards[n] = traitCardHumanCopy[n];
+                    combinedCards[n] = _unshuffledHumanTraitCards[n];
                 }
 
                 for (int m = 0; m < numberOfAICards; m++)
                 {
-                    combinedCards[numberOfHumanCards + m] = traitCardAICopy[m];
+                    combinedCards[numberOfHumanCards + m] = _unshuffledAITraitCards[m];
                 }
                 
                 combinedCards.Shuffle();
@@ -705,8 +700,7 @@ namespace AlvoVio.Turing
 
             foreach (PlayerController player in _allPlayers)
             {
-                QuestionCard card = _questionCardDeck.Dequeue();
-                player.AddQuestionCard(card.IndexInDeck, false);
+                player.AddQuestionCard(_questionCardDeck.Dequeue().IndexInDeck, false);
                 player.AddQuestionCard(_questionCardDeck.Dequeue().IndexInDeck, false);
                 player.AddQuestionCard(_questionCardDeck.Dequeue().IndexInDeck, false);
             }

@@ -318,8 +318,7 @@ namespace AlvoVio.Turing
             if (_pv.IsMine)
             {
                 Debug.Log($"Adding suspicion with value: {amount}");
-                int suspicionAmount = amount;
-                Suspicion += suspicionAmount;
+                Suspicion += amount;
                 _suspicionTokensGiven++; 
             }
         }
