@@ -18,17 +18,17 @@ namespace AlvoVio.Turing
         /// </summary>
         public static System.Object Deserialize(byte[] data)
         {
-            BackgroundCard temp = ScriptableObject.CreateInstance<BackgroundCard>();
+            BackgroundCard card = ScriptableObject.CreateInstance<BackgroundCard>();
             int location = 0;
             int titleCount = BitConverter.ToInt32(data, location);
             location += 4;
-            temp.Title = GetStringFromBytes(titleCount, data, ref location);
+            card.Title = GetStringFromBytes(titleCount, data, ref location);
 
             int textCount = BitConverter.ToInt32(data, location);
             location += 4;
-            temp.MainText = GetStringFromBytes(textCount, data, ref location);
+            card.MainText = GetStringFromBytes(textCount, data, ref location);
 
-            temp.IndexInDeck = BitConverter.ToInt32(data, location);
+            card.IndexInDeck = BitConverter.ToInt32(data, location);
             location += 4;
 
             int traitCount = BitConverter.ToInt32(data, location);
@@ -39,14 +39,14 @@ namespace AlvoVio.Turing
             {
                 throw new ArgumentOutOfRangeException(nameof(data));
             }
-            temp.BackgroundTraits = new string[traitCount];
+            card.BackgroundTraits = new string[traitCount];
             for(int i = 0; i < traitCount; i++)
             {
                 int traitStringCount = BitConverter.ToInt32(data, location);
                 location += 4;
-                temp.BackgroundTraits[i] = GetStringFromBytes(traitStringCount, data, ref location);
+                card.BackgroundTraits[i] = GetStringFromBytes(traitStringCount, data, ref location);
             }
-            return temp;
+            return card;
         }
 
 
@@ -56,32 +56,32 @@ namespace AlvoVio.Turing
         /// </summary>
         public static byte[] Serialize(System.Object customType)
         {
-            var ms = new List<byte>();
-            var temp = (BackgroundCard)customType;
+            var bytes = new List<byte>();
+            var card = (BackgroundCard)customType;
             
-            ms.AddRange(BitConverter.GetBytes(temp.Title.Length));
-            for(int i = 0; i < temp.Title.Length; i++)
+            bytes.AddRange(BitConverter.GetBytes(card.Title.Length));
+            for(int i = 0; i < card.Title.Length; i++)
             {
-                ms.AddRange(BitConverter.GetBytes(temp.Title[i]));
+                bytes.AddRange(BitConverter.GetBytes(card.Title[i]));
             }
-            ms.AddRange(BitConverter.GetBytes(temp.MainText.Length));
-            for(int i = 0; i < temp.MainText.Length; i++)
+            bytes.AddRange(BitConverter.GetBytes(card.MainText.Length));
+            for(int i = 0; i < card.MainText.Length; i++)
             {
-                ms.AddRange(BitConverter.GetBytes(temp.MainText[i]));
+                bytes.AddRange(BitConverter.GetBytes(card.MainText[i]));
             }
-            ms.AddRange(BitConverter.GetBytes(temp.IndexInDeck));
+            bytes.AddRange(BitConverter.GetBytes(card.IndexInDeck));
             
-            ms.AddRange(BitConverter.GetBytes(temp.BackgroundTraits.Length));
-            for(int i = 0; i < temp.BackgroundTraits.Length; i++)
+            bytes.AddRange(BitConverter.GetBytes(card.BackgroundTraits.Length));
+            for(int i = 0; i < card.BackgroundTraits.Length; i++)
             {
-                ms.AddRange(BitConverter.GetBytes(temp.BackgroundTraits[i].Length));
-                for(int j = 0; j < temp.BackgroundTraits[i].Length; j++)
+                bytes.AddRange(BitConverter.GetBytes(card.BackgroundTraits[i].Length));
+                for(int j = 0; j < card.BackgroundTraits[i].Length; j++)
                 {
-                    ms.AddRange(BitConverter.GetBytes(temp.BackgroundTraits[i][j]));
+                    bytes.AddRange(BitConverter.GetBytes(card.BackgroundTraits[i][j]));
                 }
             }
 
-            return ms.ToArray();
+            return bytes.ToArray();
         }
 
         /// <summary>

@@ -17,23 +17,23 @@ namespace AlvoVio.Turing
         /// </summary>
         public static System.Object Deserialize(byte[] data)
         {
-            QuestionCard temp = ScriptableObject.CreateInstance<QuestionCard>();
+            QuestionCard card = ScriptableObject.CreateInstance<QuestionCard>();
 
             int location = 0;
             int titleCount = BitConverter.ToInt32(data, location);
             location += 4;
-            temp.Title = GetStringFromBytes(titleCount, data, ref location);
+            card.Title = GetStringFromBytes(titleCount, data, ref location);
 
             int textCount = BitConverter.ToInt32(data, location);
             location += 4;
-            temp.MainText = GetStringFromBytes(textCount, data, ref location);
+            card.MainText = GetStringFromBytes(textCount, data, ref location);
 
-            temp.IndexInDeck = BitConverter.ToInt32(data, location);
+            card.IndexInDeck = BitConverter.ToInt32(data, location);
             location += 4;
 
-            temp.ShouldDiscard = BitConverter.ToBoolean(data, location);
+            card.ShouldDiscard = BitConverter.ToBoolean(data, location);
             location += 1;
-            return temp;
+            return card;
         }
 
 
@@ -42,23 +42,23 @@ namespace AlvoVio.Turing
         /// </summary>
         public static byte[] Serialize(System.Object customType)
         {
-            var ms = new List<byte>();
-            var temp = (QuestionCard)customType;
+            var bytes = new List<byte>();
+            var card = (QuestionCard)customType;
             
-            ms.AddRange(BitConverter.GetBytes(temp.Title.Length));
-            for(int i = 0; i < temp.Title.Length; i++)
+            bytes.AddRange(BitConverter.GetBytes(card.Title.Length));
+            for(int i = 0; i < card.Title.Length; i++)
             {
-                ms.AddRange(BitConverter.GetBytes(temp.Title[i]));
+                bytes.AddRange(BitConverter.GetBytes(card.Title[i]));
             }
-            ms.AddRange(BitConverter.GetBytes(temp.MainText.Length));
-            for(int i = 0; i < temp.MainText.Length; i++)
+            bytes.AddRange(BitConverter.GetBytes(card.MainText.Length));
+            for(int i = 0; i < card.MainText.Length; i++)
             {
-                ms.AddRange(BitConverter.GetBytes(temp.MainText[i]));
+                bytes.AddRange(BitConverter.GetBytes(card.MainText[i]));
             }
-            ms.AddRange(BitConverter.GetBytes(temp.IndexInDeck));
-            ms.AddRange(BitConverter.GetBytes(temp.ShouldDiscard));
+            bytes.AddRange(BitConverter.GetBytes(card.IndexInDeck));
+            bytes.AddRange(BitConverter.GetBytes(card.ShouldDiscard));
 
-            return ms.ToArray();
+            return bytes.ToArray();
         }
 
         /// <summary>

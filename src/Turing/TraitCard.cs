@@ -18,26 +18,26 @@ namespace AlvoVio.Turing
         /// </summary>
         public static System.Object Deserialize(byte[] data)
         {
-            TraitCard temp = ScriptableObject.CreateInstance<TraitCard>();
+            TraitCard card = ScriptableObject.CreateInstance<TraitCard>();
 
             int location = 0;
             int titleCount = BitConverter.ToInt32(data, location);
             location += 4;
-            temp.Title = GetStringFromBytes(titleCount, data, ref location);
+            card.Title = GetStringFromBytes(titleCount, data, ref location);
 
             int textCount = BitConverter.ToInt32(data, location);
             location += 4;
-            temp.MainText = GetStringFromBytes(textCount, data, ref location);
+            card.MainText = GetStringFromBytes(textCount, data, ref location);
 
-            temp.IndexInDeck = BitConverter.ToInt32(data, location);
+            card.IndexInDeck = BitConverter.ToInt32(data, location);
             location += 4;
 
-            temp.IsAI = BitConverter.ToBoolean(data, location);
+            card.IsAI = BitConverter.ToBoolean(data, location);
             location += 1;
 
-            temp.Category = (TraitCategory)BitConverter.ToInt32(data, location);
+            card.Category = (TraitCategory)BitConverter.ToInt32(data, location);
             location += 4;
-            return temp;
+            return card;
         }
 
 
@@ -47,24 +47,24 @@ namespace AlvoVio.Turing
         /// </summary>
         public static byte[] Serialize(System.Object customType)
         {
-            var ms = new List<byte>();
-            var temp = (TraitCard)customType;
+            var bytes = new List<byte>();
+            var card = (TraitCard)customType;
             
-            ms.AddRange(BitConverter.GetBytes(temp.Title.Length));
-            for(int i = 0; i < temp.Title.Length; i++)
+            bytes.AddRange(BitConverter.GetBytes(card.Title.Length));
+            for(int i = 0; i < card.Title.Length; i++)
             {
-                ms.AddRange(BitConverter.GetBytes(temp.Title[i]));
+                bytes.AddRange(BitConverter.GetBytes(card.Title[i]));
             }
-            ms.AddRange(BitConverter.GetBytes(temp.MainText.Length));
-            for(int i = 0; i < temp.MainText.Length; i++)
+            bytes.AddRange(BitConverter.GetBytes(card.MainText.Length));
+            for(int i = 0; i < card.MainText.Length; i++)
             {
-                ms.AddRange(BitConverter.GetBytes(temp.MainText[i]));
+                bytes.AddRange(BitConverter.GetBytes(card.MainText[i]));
             }
-            ms.AddRange(BitConverter.GetBytes(temp.IndexInDeck));
-            ms.AddRange(BitConverter.GetBytes(temp.IsAI));
-            ms.AddRange(BitConverter.GetBytes((int)temp.Category));
+            bytes.AddRange(BitConverter.GetBytes(card.IndexInDeck));
+            bytes.AddRange(BitConverter.GetBytes(card.IsAI));
+            bytes.AddRange(BitConverter.GetBytes((int)card.Category));
 
-            return ms.ToArray();
+            return bytes.ToArray();
         }
 
         /// <summary>
