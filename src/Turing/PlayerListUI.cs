@@ -90,42 +90,42 @@ namespace AlvoVio.Turing
                         }
 
                         // Go through all groups.
-                        int x = 0;
-                        // Empty group slots are skipped, but x counts only drawn groups, so labels
-                        // run 1, 2, 3 with no gaps even when IDs are not contiguous.
+                        int groupIndex = 0;
+                        // Empty group slots are skipped, but groupIndex counts only drawn groups, so
+                        // labels run 1, 2, 3 with no gaps even when IDs are not contiguous.
                         foreach (List<PlayerController> group in groupedPlayers)
                         {
                             if (group == null)
                                 continue;
                             // Place the spacer at the top.
-                            GameObject obj = Instantiate(_spacerPrefab, _parent);
-                            obj.GetComponentInChildren<TMP_Text>().text = string.Format("Groep {0}", x + 1);
-                            _spacerObjects.Add(obj);
+                            GameObject spacer = Instantiate(_spacerPrefab, _parent);
+                            spacer.GetComponentInChildren<TMP_Text>().text = string.Format("Groep {0}", groupIndex + 1);
+                            _spacerObjects.Add(spacer);
 
                             // Create object for the players in the group.
                             for (int i = 0; i < group.Count; i++)
                             {
                                 if (group[i] == null)
                                     continue;
-                                PlayerUI newObj = Instantiate(_playerUIPrefab, _parent);
-                                newObj.SetPlayerController(group[i]);
-                                _playerUIList.Add(newObj);
-                                group[i].PlayerUI = newObj;
+                                PlayerUI playerUI = Instantiate(_playerUIPrefab, _parent);
+                                playerUI.SetPlayerController(group[i]);
+                                _playerUIList.Add(playerUI);
+                                group[i].PlayerUI = playerUI;
                                 if (group[i].PhotonView.IsMine)
                                 {
-                                    newObj.SetHighlighted(true);
+                                    playerUI.SetHighlighted(true);
                                 }
                                 // Spawn placeholders for tokens.
-                                for (int j = 0; j < newObj.PlayerController.TokenAmount; j++)
+                                for (int j = 0; j < playerUI.PlayerController.TokenAmount; j++)
                                 {
-                                    newObj.AddTokenMark(false);
+                                    playerUI.AddTokenMark(false);
                                 }
                             }
 
                             // Spawn the spacer at the bottom.
-                            obj = Instantiate(_spacerPrefab, _parent);
-                            _spacerObjects.Add(obj);
-                            x++;
+                            spacer = Instantiate(_spacerPrefab, _parent);
+                            _spacerObjects.Add(spacer);
+                            groupIndex++;
                         }
                     }
                     // Sort on suspicion
@@ -148,18 +148,18 @@ namespace AlvoVio.Turing
                         // Iterating backwards puts the highest suspicion at the top of the list.
                         for (int i = playerControllers.Count - 1; i >= 0; i--)
                         {
-                            PlayerUI newObj = Instantiate(_playerUIPrefab, _parent);
-                            newObj.SetPlayerController(playerControllers[i]);
-                            _playerUIList.Add(newObj);
-                            playerControllers[i].PlayerUI = newObj;
+                            PlayerUI playerUI = Instantiate(_playerUIPrefab, _parent);
+                            playerUI.SetPlayerController(playerControllers[i]);
+                            _playerUIList.Add(playerUI);
+                            playerControllers[i].PlayerUI = playerUI;
                             if (playerControllers[i].PhotonView.IsMine)
                             {
-                                newObj.SetHighlighted(true);
+                                playerUI.SetHighlighted(true);
                             }
                             // Spawn placeholders for tokens.
-                            for (int j = 0; j < newObj.PlayerController.TokenAmount; j++)
+                            for (int j = 0; j < playerUI.PlayerController.TokenAmount; j++)
                             {
-                                newObj.AddTokenMark(false);
+                                playerUI.AddTokenMark(false);
                             }
                             // In suspicion mode every player's role is revealed.
                             playerControllers[i].PlayerUI.RevealRole();
@@ -177,19 +177,19 @@ namespace AlvoVio.Turing
                                 GameManager.Instance.PhotonView.RPC("UpdatePlayerControllers", RpcTarget.All);
                                 break;
                             }
-                            PlayerUI newObj = Instantiate(_playerUIPrefab, _parent);
-                            newObj.SetPlayerController(_gameManager.AllPlayers[i]);
-                            _playerUIList.Add(newObj);
-                            _gameManager.AllPlayers[i].PlayerUI = newObj;
+                            PlayerUI playerUI = Instantiate(_playerUIPrefab, _parent);
+                            playerUI.SetPlayerController(_gameManager.AllPlayers[i]);
+                            _playerUIList.Add(playerUI);
+                            _gameManager.AllPlayers[i].PlayerUI = playerUI;
                             Debug.Log("Creating playerUI for " + _gameManager.AllPlayers[i].PhotonView.Controller.NickName);
                             if (_gameManager.AllPlayers[i].PhotonView.IsMine)
                             {
-                                newObj.SetHighlighted(true);
+                                playerUI.SetHighlighted(true);
                             }
                             // Spawn placeholders for tokens.
-                            for (int j = 0; j < newObj.PlayerController.TokenAmount; j++)
+                            for (int j = 0; j < playerUI.PlayerController.TokenAmount; j++)
                             {
-                                newObj.AddTokenMark(false);
+                                playerUI.AddTokenMark(false);
                             }
                         }
                     }
