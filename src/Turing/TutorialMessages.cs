@@ -251,8 +251,8 @@ namespace AlvoVio.Turing
         {
             if (Photon.Pun.PhotonNetwork.IsMasterClient && !GeneralSettings.IsModeratorPlaying)
             {
-                // Both calls go to the same panel. The second call runs straight after the first
-                // and follows it.
+                // Both calls go to the same panel. The second call runs straight after the first,
+                // so its text replaces the first one at once.
                 _gameManager.EnableInfoPanel("Wacht tot alle spelers hun verdenking geplaatst hebben.", true);
                 _gameManager.EnableInfoPanel("Nu hebben jullie even tijd om jullie bevindingen met de volledige groep te bespreken. Maak hier gerust andere mensen verdacht. Druk in de lijst op de persoon die jij verdenkt om hem/haar een hogere verdenking te geven. De AI’s kunnen hier tactisch spelen.", true);
             }
@@ -290,7 +290,7 @@ namespace AlvoVio.Turing
         {
             if (Photon.Pun.PhotonNetwork.IsMasterClient && !GeneralSettings.IsModeratorPlaying)
             {
-                // As in the hunches step, the second text follows the first in the same panel.
+                // As in the hunches step, the second text replaces the first at once.
                 _gameManager.EnableInfoPanel("Wacht tot alle spelers hun verdenkingen geplaatst hebben", true);
                 _gameManager.EnableInfoPanel("Bespreek opnieuw jullie bevindingen in de volledige groep. Plaats drie verdenkingen op drie verschillende spelers. Je geeft drie aan de speler die je het meest verdenkt en één aan een speler die je het minst verdenkt. ", true);
             }
