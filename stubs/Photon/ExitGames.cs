@@ -36,16 +36,6 @@ namespace ExitGames.Client.Photon
             }
         }
 
-        public object Clone()
-        {
-            var copy = new Hashtable(Count);
-            foreach (KeyValuePair<object, object> entry in this)
-            {
-                copy[entry.Key] = entry.Value;
-            }
-            return copy;
-        }
-
         public override string ToString()
         {
             var parts = new List<string>();

@@ -83,13 +83,9 @@ namespace Photon.Pun
         public static Player LocalPlayer { get; } = new Player(-1, true);
         public static Room CurrentRoom => _room;
         public static bool IsConnected => _connected;
-        public static bool InLobby => _inLobby;
         public static bool InRoom => _state == ClientState.Joined && _room != null;
         public static bool IsMasterClient => InRoom && _room.MasterClientId == LocalPlayer.ActorNumber;
         public static Player MasterClient => _room?.GetPlayer(_room.MasterClientId);
-
-        /// <summary>The server's simulated time (seconds) of the latest event.</summary>
-        public static double Time => _serverTime;
 
         public static string NickName
         {
@@ -662,11 +658,6 @@ namespace Photon.Pun
             });
         }
 
-        internal static void SendRoomProperties(List<KeyValuePair<byte[], byte[]>> props)
-        {
-            Op(OpCode.SetRoomProperties, w => Wire.WriteProps(w, props));
-        }
-
         internal static void SendRoomOption(Room room, RoomOption option, int value)
         {
             if (room == _room && InRoom)
@@ -984,17 +975,6 @@ namespace Photon.Pun
                         PlayerLeft(r.ReadInt32(), r.ReadBoolean(), r.ReadInt32());
                     }
                     break;
-                case EventCode.RoomProperties:
-                    if (_room != null)
-                    {
-                        Hashtable changed = Protocol.FromWire(Wire.ReadProps(r));
-                        foreach (KeyValuePair<object, object> entry in changed)
-                        {
-                            _room.CustomProperties[entry.Key] = entry.Value;
-                        }
-                        Callbacks<IInRoomCallbacks>(c => c.OnRoomPropertiesUpdate(changed));
-                    }
-                    break;
                 case EventCode.RoomOptions:
                     if (_room != null)
                     {
@@ -1095,7 +1075,6 @@ namespace Photon.Pun
             room.isVisible = r.ReadBoolean();
             room.isOpen = r.ReadBoolean();
             room.playerTtl = r.ReadInt32();
-            room.emptyRoomTtl = r.ReadInt32();
             room.PublishUserId = r.ReadBoolean();
             room.AutoCleanUp = r.ReadBoolean();
             room.MasterClientId = r.ReadInt32();

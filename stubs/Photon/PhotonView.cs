@@ -237,11 +237,6 @@ namespace Photon.Pun
             return null;
         }
 
-        public static PhotonView Find(int viewID)
-        {
-            return PhotonNetwork.GetPhotonView(viewID);
-        }
-
         internal List<IPunObservable> Observables()
         {
             var found = new List<IPunObservable>();
@@ -331,10 +326,6 @@ namespace Photon.Pun
         {
         }
 
-        public virtual void OnLeftLobby()
-        {
-        }
-
         public virtual void OnRoomListUpdate(List<RoomInfo> roomList)
         {
         }
@@ -364,10 +355,6 @@ namespace Photon.Pun
         }
 
         public virtual void OnPlayerLeftRoom(Player otherPlayer)
-        {
-        }
-
-        public virtual void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged)
         {
         }
 

@@ -1,4 +1,4 @@
-// Stands in for Photon.Realtime (Photon's LoadBalancing client types): Player, RoomInfo, Room, RoomOptions, TypedLobby, DisconnectCause, ErrorCode and the callback interfaces.
+// Stands in for Photon.Realtime (Photon's LoadBalancing client types): Player, RoomInfo, Room, RoomOptions, TypedLobby, DisconnectCause and the callback interfaces.
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
@@ -44,42 +44,9 @@ namespace Photon.Realtime
         Disconnected,
     }
 
-    public enum LobbyType : byte
-    {
-        Default = 0,
-        SqlLobby = 2,
-        AsyncRandomLobby = 3,
-    }
-
-    public static class ErrorCode
-    {
-        public const short OperationNotAllowedInCurrentState = ReturnCode.OperationNotAllowedInCurrentState;
-        public const short GameIdAlreadyExists = ReturnCode.GameIdAlreadyExists;
-        public const short GameFull = ReturnCode.GameFull;
-        public const short GameClosed = ReturnCode.GameClosed;
-        public const short GameDoesNotExist = ReturnCode.GameDoesNotExist;
-        public const short JoinFailedPeerAlreadyJoined = ReturnCode.JoinFailedPeerAlreadyJoined;
-        public const short JoinFailedFoundInactiveJoiner = ReturnCode.JoinFailedFoundInactiveJoiner;
-        public const short JoinFailedWithRejoinerNotFound = ReturnCode.JoinFailedWithRejoinerNotFound;
-        public const short JoinFailedFoundActiveJoiner = ReturnCode.JoinFailedFoundActiveJoiner;
-    }
-
     public class TypedLobby
     {
         public static readonly TypedLobby Default = new TypedLobby();
-
-        public string Name;
-        public LobbyType Type;
-
-        public TypedLobby()
-        {
-        }
-
-        public TypedLobby(string name, LobbyType type)
-        {
-            Name = name;
-            Type = type;
-        }
     }
 
     public class RoomOptions
@@ -168,11 +135,6 @@ namespace Photon.Realtime
             return true;
         }
 
-        public Player Get(int id)
-        {
-            return PhotonNetwork.CurrentRoom?.GetPlayer(id);
-        }
-
         public override bool Equals(object obj)
         {
             return obj is Player other && other.ActorNumber == ActorNumber;
@@ -232,7 +194,6 @@ namespace Photon.Realtime
     public class Room : RoomInfo
     {
         internal int playerTtl;
-        internal int emptyRoomTtl;
 
         internal Room(string roomName) : base(roomName)
         {
@@ -246,26 +207,6 @@ namespace Photon.Realtime
 
         public new string Name => name;
         public override int PlayerCount => Players.Count;
-
-        public new int MaxPlayers
-        {
-            get => maxPlayers;
-            set
-            {
-                maxPlayers = value;
-                PhotonNetwork.SendRoomOption(this, RoomOption.MaxPlayers, value);
-            }
-        }
-
-        public new bool IsOpen
-        {
-            get => isOpen;
-            set
-            {
-                isOpen = value;
-                PhotonNetwork.SendRoomOption(this, RoomOption.IsOpen, value ? 1 : 0);
-            }
-        }
 
         public new bool IsVisible
         {
@@ -285,32 +226,6 @@ namespace Photon.Realtime
                 playerTtl = value;
                 PhotonNetwork.SendRoomOption(this, RoomOption.PlayerTtl, value);
             }
-        }
-
-        public int EmptyRoomTtl
-        {
-            get => emptyRoomTtl;
-            set
-            {
-                emptyRoomTtl = value;
-                PhotonNetwork.SendRoomOption(this, RoomOption.EmptyRoomTtl, value);
-            }
-        }
-
-        /// <summary>Sets and syncs room properties; every client gets OnRoomPropertiesUpdate.</summary>
-        public bool SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedProperties = null, object webFlags = null)
-        {
-            if (propertiesToSet == null || propertiesToSet.Count == 0 || this != PhotonNetwork.CurrentRoom || !PhotonNetwork.InRoom)
-            {
-                return false;
-            }
-            var wire = Protocol.ToWire(propertiesToSet);
-            foreach (KeyValuePair<object, object> entry in propertiesToSet)
-            {
-                CustomProperties[entry.Key] = entry.Value;
-            }
-            PhotonNetwork.SendRoomProperties(wire);
-            return true;
         }
 
         public Player GetPlayer(int id, bool findMaster = false)
@@ -334,7 +249,6 @@ namespace Photon.Realtime
     public interface ILobbyCallbacks
     {
         void OnJoinedLobby();
-        void OnLeftLobby();
         void OnRoomListUpdate(List<RoomInfo> roomList);
     }
 
@@ -351,7 +265,6 @@ namespace Photon.Realtime
     {
         void OnPlayerEnteredRoom(Player newPlayer);
         void OnPlayerLeftRoom(Player otherPlayer);
-        void OnRoomPropertiesUpdate(Hashtable propertiesThatChanged);
         void OnPlayerPropertiesUpdate(Player targetPlayer, Hashtable changedProps);
         void OnMasterClientSwitched(Player newMasterClient);
     }

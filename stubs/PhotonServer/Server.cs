@@ -361,37 +361,17 @@ namespace PhotonServer
                     }
                     break;
                 }
-                case OpCode.SetRoomProperties:
-                {
-                    var props = Wire.ReadProps(r);
-                    Merge(room.Properties, props);
-                    Broadcast(room, null, Event(EventCode.RoomProperties, w => Wire.WriteProps(w, props)));
-                    if (props.Exists(p => room.LobbyKeys.Exists(k => Wire.SameBytes(k, p.Key))))
-                    {
-                        UpdateLobby(room);
-                    }
-                    break;
-                }
                 case OpCode.SetRoomOptions:
                 {
                     var option = (RoomOption)r.ReadByte();
                     int value = r.ReadInt32();
                     switch (option)
                     {
-                        case RoomOption.MaxPlayers:
-                            room.MaxPlayers = value;
-                            break;
                         case RoomOption.IsVisible:
                             room.IsVisible = value != 0;
                             break;
-                        case RoomOption.IsOpen:
-                            room.IsOpen = value != 0;
-                            break;
                         case RoomOption.PlayerTtl:
                             room.PlayerTtl = value;
-                            break;
-                        case RoomOption.EmptyRoomTtl:
-                            room.EmptyRoomTtl = value;
                             break;
                     }
                     Broadcast(room, null, Event(EventCode.RoomOptions, w => WriteOptions(w, room)));
@@ -495,7 +475,6 @@ namespace PhotonServer
             w.Write(room.IsVisible);
             w.Write(room.IsOpen);
             w.Write(room.PlayerTtl);
-            w.Write(room.EmptyRoomTtl);
             w.Write(room.PublishUserId);
             w.Write(room.CleanupCacheOnLeave);
             w.Write(room.MasterActor);

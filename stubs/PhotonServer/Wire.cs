@@ -13,7 +13,6 @@ namespace PhotonServer
         RejoinRoom,
         LeaveRoom,
         SetPlayerProperties,
-        SetRoomProperties,
         SetRoomOptions,
         SetNickName,
         RaiseEvent,
@@ -33,7 +32,6 @@ namespace PhotonServer
         LeftRoom,
         PlayerJoined,
         PlayerLeft,
-        RoomProperties,
         RoomOptions,
         PlayerProperties,
         NickName,
@@ -44,11 +42,8 @@ namespace PhotonServer
     /// <summary>A room option a client changes with SetRoomOptions (option byte, int value; bools as 0/1).</summary>
     public enum RoomOption : byte
     {
-        MaxPlayers = 0,
-        IsVisible,
-        IsOpen,
+        IsVisible = 0,
         PlayerTtl,
-        EmptyRoomTtl,
     }
 
     /// <summary>Who gets a raised event.</summary>

@@ -406,13 +406,6 @@ namespace UnityEngine.StandIn
             s_Coroutines.RemoveAll(c => c.m_Done);
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_Coroutines)
-                if (ReferenceEquals(c.m_Owner, owner) && ((co != null && c == co) || (routine != null && c.m_Routine == routine)))
-                    c.m_Done = true;
-        }
-
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (Coroutine c in s_Coroutines)

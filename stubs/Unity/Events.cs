@@ -99,12 +99,6 @@ namespace UnityEngine.Events
 
         protected void AddDelegate(Delegate d) { m_Listeners.Add(d); }
 
-        protected void RemoveDelegate(Delegate d)
-        {
-            int i = m_Listeners.IndexOf(d);
-            if (i >= 0) m_Listeners.RemoveAt(i);
-        }
-
         // Persistent calls first, then runtime listeners, each over a snapshot taken at the call;
         // a listener on a destroyed object is skipped, as Unity's AllowInvoke does.
         protected void InvokeAll(object[] args, Action<Delegate> runtime)
@@ -120,7 +114,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { AddDelegate(call); }
-        public void RemoveListener(UnityAction call) { RemoveDelegate(call); }
         public void Invoke() { InvokeAll(Array.Empty<object>(), d => ((UnityAction)d)()); }
     }
 
@@ -128,7 +121,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddDelegate(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveDelegate(call); }
         public void Invoke(T0 arg0) { InvokeAll(new object[] { arg0 }, d => ((UnityAction<T0>)d)(arg0)); }
     }
 
@@ -136,15 +128,12 @@ namespace UnityEngine.Events
     public class UnityEvent<T0, T1> : UnityEventBase
     {
         public void AddListener(UnityAction<T0, T1> call) { AddDelegate(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveDelegate(call); }
         public void Invoke(T0 arg0, T1 arg1) { InvokeAll(new object[] { arg0, arg1 }, d => ((UnityAction<T0, T1>)d)(arg0, arg1)); }
     }
 
     [Serializable]
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2> call) { AddDelegate(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { RemoveDelegate(call); }
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) { InvokeAll(new object[] { arg0, arg1, arg2 }, d => ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2)); }
     }
 }

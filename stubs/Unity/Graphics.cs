@@ -109,7 +109,6 @@ namespace UnityEngine
 
         public bool isPlaying { get { return m_Playing && isActiveAndEnabled; } }
         public void Play() { m_Playing = true; }
-        public void Stop() { m_Playing = false; }
     }
 
     public class Renderer : Component
@@ -207,18 +206,10 @@ namespace UnityEngine
     {
         [SerializeField] internal int m_Width;
         [SerializeField] internal int m_Height;
-
-        public int width { get { return m_Width; } }
-        public int height { get { return m_Height; } }
     }
 
     public sealed class Texture2D : Texture
     {
-        public Texture2D(int width, int height)
-        {
-            m_Width = width;
-            m_Height = height;
-        }
     }
 
     public enum RenderTextureFormat
@@ -258,7 +249,6 @@ namespace UnityEngine
         {
         }
 
-        public Texture2D texture { get { return m_Texture; } }
         public Rect rect { get { return m_Rect; } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
@@ -270,8 +260,6 @@ namespace UnityEngine
     public sealed class TextAsset : Object
     {
         [SerializeField] string m_Text;
-
-        public TextAsset() : this("") { }
 
         public TextAsset(string text)
         {

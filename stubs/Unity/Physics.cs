@@ -50,8 +50,6 @@ namespace UnityEngine
 
         public Collider collider { get { return m_Collider; } }
         public Vector3 point { get { return m_Point; } }
-        public float distance { get { return m_Distance; } }
-        public Transform transform { get { return m_Collider != null ? m_Collider.transform : null; } }
     }
 
     public static class Physics
@@ -79,7 +77,7 @@ namespace UnityEngine
 
 namespace UnityEngine.AI
 {
-    // Walks its transform to the destination in a straight line at `speed`; it arrives exactly on the point.
+    // Walks its transform to the destination in a straight line at its speed; it arrives exactly on the point.
     public sealed class NavMeshAgent : Behaviour
     {
         [SerializeField] float m_Speed = 3.5f;
@@ -89,7 +87,6 @@ namespace UnityEngine.AI
         internal Vector3 m_Destination;
         internal Vector3 m_Velocity;
 
-        public float speed { get { return m_Speed; } set { m_Speed = value; } }
         public float stoppingDistance { get { return m_StoppingDistance; } set { m_StoppingDistance = value; } }
         public bool pathPending { get { return false; } }
         public bool hasPath { get { return m_HasPath; } }

@@ -84,6 +84,5 @@ namespace UnityEngine
     public static class JsonUtility
     {
         public static string ToJson(object obj) { return Serializer.ToJson(obj, false); }
-        public static string ToJson(object obj, bool prettyPrint) { return Serializer.ToJson(obj, prettyPrint); }
     }
 }
