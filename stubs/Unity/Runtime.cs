@@ -83,6 +83,6 @@ namespace UnityEngine
 
     public static class JsonUtility
     {
-        public static string ToJson(object obj) { return Serializer.ToJson(obj, false); }
+        public static string ToJson(object obj) { return Serializer.ToJson(obj); }
     }
 }
