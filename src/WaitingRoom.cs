@@ -11,7 +11,7 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 namespace AlvoVio
 {
 /// <summary>
-/// Waiting room before a Turing game: tracks who is in the room, their ready state, and starts the
+/// Waiting room before a game: tracks who is in the room, their ready state, and starts the
 /// level for everyone once all are ready or a countdown runs out.
 /// </summary>
 public class WaitingRoom : MonoBehaviour, IPunObservable
